@@ -94,7 +94,7 @@ public class GameOverPopup : MonoBehaviour {
             // being below the stored value.
             TBVariable.SetHighScore(GamePlayMode, score);
             
-            if (GamePlayMode == TBGameMode.Survival)
+            if (GamePlayMode == TBGameMode.normal)
             {
 				// Only a new Survival best is submitted, and only while connected.
 				if (SA.Common.Pattern.Singleton<UM_GameServiceManager>.Instance.IsConnected)

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using EasyMobile;
 
 /// <summary>
 /// Price shown uses the store details for productID, which must be set before OnEnable.

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
-using Facebook.Unity;
 
 public partial class RalvarenWebRequest : MonoBehaviour
 {

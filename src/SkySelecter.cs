@@ -13,9 +13,9 @@ public class SkySelecter : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-        // Every mode other than NORMAL gets the stage sky. The mode is read only in Start, so a
+        // Every mode other than normal gets the stage sky. The mode is read only in Start, so a
         // later change does not swap the sprite.
-        if(TBGamePlay.GamePlayMode == GameMode.NORMAL)
+        if(TBGamePlay.GamePlayMode == TBGameMode.normal)
         {
             sky.sprite = normalSky;
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using EasyMobile;
 
 public class StorePopup : MonoBehaviour
 {

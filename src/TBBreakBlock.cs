@@ -59,7 +59,7 @@ public class TBBreakBlock : MonoBehaviour
         }    
     }
 
-    public bool Show(TBBlock block, float breakDelayTime)
+    public bool Show(TBBlock block, float breakDelayTime = 0f)
     {
 		if(block == null)
 		{

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using UnityEngine;
-using UnityEngine.UI.Extensions.Examples;
 
 public class TBGameDataManager : MonoBehaviour
 {

@@ -49,13 +49,13 @@ public class TBVariable
     }
 
     /// <summary>
-    /// Only SurvivalMode is stored; other modes are ignored here.
+    /// Only the survival (normal) mode is stored; other modes are ignored here.
     /// </summary>
     public static void SetHighScore(TBGameMode mode, int value)
     {
         switch (mode)
         {
-            case TBGameMode.SurvivalMode:
+            case TBGameMode.normal:
                 highScore_Survival = value;
                 break;
         }
@@ -179,9 +179,11 @@ public class TBVariable
             return se_adShowCount.Get();
         }
 
-        // Unlike the other counters, this setter does not write "ShowADCount" to PlayerPrefs, so a
-        // new value only lasts until the app restarts.
-        set { se_adShowCount.Set(value); }
+        set
+        {
+            se_adShowCount.Set(value);
+            PlayerPrefs.SetInt("ShowADCount", value);
+        }
     }
     
     public static int IsReviewWrite
