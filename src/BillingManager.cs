@@ -24,6 +24,9 @@ public class BillingManager : Singleton<BillingManager>
 
     static System.Action<bool> CallBack = null;
 
+    // The receipt checker's address: the RECEIPT_CHECKER_URL setting, else the checker's own.
+    public static string ReceiptCheckerURL = Environment.GetEnvironmentVariable("RECEIPT_CHECKER_URL") ?? "http://203.0.113.23:8080/checkreceipt/checkReceipt";
+
     #region Currency
     public void init()
     {
@@ -375,7 +378,7 @@ public class BillingManager : Singleton<BillingManager>
 
         var requestString = JSONObject.Serialize(test);
         byte[] req = System.Text.Encoding.UTF8.GetBytes(requestString);
-        HttpManager.Post("http://203.0.113.23:8080/checkreceipt/checkReceipt", req, (status, resopnes) =>
+        HttpManager.Post(ReceiptCheckerURL, req, (status, resopnes) =>
         {
             if (status == HttpManager.HttpStatus.Ok)
             {
