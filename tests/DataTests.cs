@@ -1,0 +1,112 @@
+using System.Linq;
+using Xunit;
+
+/// <summary>The shipped tables, each read through its own loader, and the lookups the game makes on them.</summary>
+public class DataTests
+{
+    static void LoadAll()
+    {
+        Game.NewInstall();
+        CatTable.LoadTable();
+        TBItemTable.LoadTable();
+        ProductTable.LoadTable();
+        ADProductTable.LoadTable();
+        StageTable.LoadTable();
+        BlockProbabilityTable.LoadTable();
+    }
+
+    [Fact]
+    public void CatZeroIsEquippedAndLockedCatsOpenByPlayCountAndBest()
+    {
+        LoadAll();
+        Assert.Equal(new[] { 0, 1, 2, 3 }, CatTable.catDatas.Keys.OrderBy(k => k));
+        Assert.Same(CatTable.catDatas[0], CatTable.equipCat);
+        Assert.True(CatTable.equipCat.isOwne && !CatTable.equipCat.isLock);
+
+        CatData byPlays = CatTable.catDatas.Values.Single(c => c.lock_playCount > 0);
+        TBVariable.playCount_Normal = byPlays.lock_playCount - 1;
+        Assert.True(byPlays.isLock);
+        TBVariable.playCount_Stage = 1;
+        Assert.False(byPlays.isLock);
+
+        CatData byBest = CatTable.catDatas.Values.Single(c => c.lock_highScore > 0);
+        Assert.True(byBest.isLock);
+        TBVariable.SetHighScore(TBGameMode.normal, byBest.lock_highScore);
+        Assert.False(byBest.isLock);
+
+        CatData inApp = CatTable.catDatas.Values.Single(c => !string.IsNullOrEmpty(c.product_key));
+        Assert.Equal((int)TBProductType.Cat, ProductTable.products[inApp.product_key].productType);
+        var cats = CatTable.catDatas.Values;
+        Assert.True(cats.Any(c => c.buff_gold > 0) && cats.Any(c => c.buff_score > 0) && cats.Any(c => c.buff_action_count > 0) && cats.Any(c => c.buff_speed > 0));
+    }
+
+    [Fact]
+    public void StageZeroServesSurvivalAndPassingTheLastStageCompletes()
+    {
+        LoadAll();
+        TBGamePlay.GamePlayMode = TBGameMode.normal;
+        Assert.Equal(0, StageTable.currentStage.id);
+        TBGamePlay.GamePlayMode = TBGameMode.stage;
+        Assert.Equal(1, StageTable.currentStage.id);
+
+        int last = StageTable.stageDatas.Keys.Max();
+        Assert.True(last >= 30);
+        Assert.All(StageTable.stageDatas.Values.Where(s => s.id > 0), s => Assert.True(s.actionCount > 0 && s.rewardGold > 0 && s.goalDatas.Any(g => g.count > 0 && g.color != TBBlockColorName.NONE)));
+        StageTable.currentStageID = last;
+        Assert.True(StageTable.ClearStage());
+        Assert.True(StageTable.StageComplete());
+        Assert.Equal(last, StageTable.currentStage.id);
+
+        Assert.Equal(Enumerable.Range(0, last + 1), BlockProbabilityTable.blockProbabilityDatas.Select(b => b.id));
+        Assert.All(StageTable.stageDatas.Values, s => Assert.Equal(23, s.blockProbability.probabilitys.Count));
+    }
+
+    [Fact]
+    public void AdRewardsGoRoundTwiceThenStop()
+    {
+        LoadAll();
+        int count = ADProductTable.products.Count;
+        Assert.True(count >= 3);
+        Assert.All(ADProductTable.products, p => Assert.True(p.delay_time > 0 && p.rewardItem.reward_value > 0));
+        TBVariable.adShowTime = Timef.time;
+        for (int i = 0; i < 2 * count; i++)
+        {
+            TBVariable.adShowCount = i;
+            Assert.Same(ADProductTable.products[i % count], ADProductTable.GetCurrentProduct());
+        }
+        TBVariable.adShowCount = 2 * count;
+        Assert.Null(ADProductTable.GetCurrentProduct());
+    }
+
+    [Fact]
+    public void EachStoreTabListsItsProducts()
+    {
+        LoadAll();
+        Assert.All(ProductTable.products.Values, p => Assert.False(string.IsNullOrEmpty(p.inappId_google) || string.IsNullOrEmpty(p.inappId_apple)));
+        Assert.NotEmpty(ProductTable.GetProductList(TBProductType.Gold));
+        Assert.All(ProductTable.GetProductList(TBProductType.Gold), p => Assert.True(p.consumble && p.rewardItems.All(r => r.reward_type == (int)TBItemType.Gold)));
+
+        ProductData cat = Assert.Single(ProductTable.GetProductList(TBProductType.Cat));
+        Assert.Contains(cat.rewardItems, r => r.reward_type == (int)TBItemType.Cat && CatTable.catDatas.ContainsKey(r.reward_value));
+        Assert.Same(cat, ProductTable.GetProductData(cat.inappId_google));
+
+        ProductData special = Assert.Single(ProductTable.GetProductList(TBProductType.Special));
+        Assert.False(special.consumble);
+        special.Buy();
+        Assert.True(TBVariable.IsRemoveAD && special.IsProductPurchased());
+    }
+
+    [Fact]
+    public void EveryRoundItemHasAPriceAndEveryNameATerm()
+    {
+        LoadAll();
+        var items = new[] { TBItem.ItemType.Eraser_Row, TBItem.ItemType.Eraser_Col, TBItem.ItemType.Paint, TBItem.ItemType.Clock, TBItem.ItemType.Remove };
+        Assert.All(items, t => Assert.True(TBItemTable.itemDatas[t].price > 0 && TBItemTable.itemDatas[t].increasePrice > 0));
+
+        var terms = CatTable.catDatas.Values.SelectMany(c => new[] { (c.name, "Cat_name_" + c.id), (c.skillDesc, "Cat_buff_" + c.id), (c.lockDesc, "Cat_lock_" + c.id) })
+            .Concat(ProductTable.products.Values.SelectMany(p => new[] { (p.name, "product_name_" + p.id), (p.desc, "product_desc_" + p.id) }))
+            .Concat(items.Select(t => (I2.Loc.ScriptLocalization.Get(t + "_Hint"), t + "_Hint")))
+            .Concat(System.Enum.GetNames(typeof(TBGameOverType)).Select(n => (I2.Loc.ScriptLocalization.Get(n), n)));
+        Assert.All(terms, t => Assert.NotEqual(t.Item2, t.Item1));
+    }
+}

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Linq;
+using System.Xml.Linq;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The game's managers (input throttle, sound, tweens, receipts, reward ads) reached through the scripts that call them.</summary>
+public class ManagerTests
+{
+    const float Frame = 1f / 30f;
+
+    static void Managers()
+    {
+        Game.NewInstall();
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        new GameObject("TBInputManager").AddComponent<TBInputManager>();
+    }
+
+    static T Inactive<T>(string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go.AddComponent<T>();
+    }
+
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void ASecondTapInsideTheDelayIsDropped()
+    {
+        Managers();
+        var gdpr = new GameObject("GDPR").AddComponent<GDPRPopup>();
+        int opened = Application.openedURLs.Count;
+
+        gdpr.OnLinkBtn();
+        gdpr.OnLinkBtn();
+        Assert.Equal(opened + 1, Application.openedURLs.Count);
+
+        Host.Run(0.15f);
+        gdpr.OnLinkBtn();
+        Assert.Equal(opened + 2, Application.openedURLs.Count);
+    }
+
+    [Fact]
+    public void TheBombCountdownLoopsUntilTheWarningEnds()
+    {
+        Managers();
+        var play = Inactive<TBGamePlay>("GamePlay");
+        var bomb = Inactive<TBBomb>("Bomb");
+        bomb.txt_count = Child<Text>(bomb, "Count");
+        bomb.Counter = 3;
+        play.activeBombs.Add(bomb);
+        string countdown = SoundManager.SFXName.countdown.ToString();
+
+        play.CheckBombCounter();
+        Host.Run(1f);
+        Assert.True(SoundManager.instance.isActiveSound(SoundManager.SoundType.SFX, countdown));
+
+        bomb.Counter = 5;
+        play.CheckBombCounter();
+        Assert.False(SoundManager.instance.isActiveSound(SoundManager.SoundType.SFX, countdown));
+    }
+
+    [Fact]
+    public void TweensReachTheirTargetAndSendTheirValueByName()
+    {
+        Managers();
+        var tutorial = Inactive<TutorialPopup>("Tutorial");
+        var page0 = new GameObject("Page0");
+        var page1 = new GameObject("Page1");
+        page1.transform.localPosition = new Vector3(1000, 50, 0);
+        tutorial.tutorial = new[] { page0, page1 };
+        tutorial.gameObject.SetActive(true);
+
+        tutorial.OnClickTutorial();
+        Host.Run(0.7f);
+        Assert.Equal(new Vector3(1000, 0, 0), page0.transform.localPosition);
+        Assert.Equal(new Vector3(0, 50, 0), page1.transform.localPosition);
+
+        var group = new GameObject("Group").AddComponent<TBBlockGroup>();
+        group.AlphaAnimateHide();
+        Host.Run(0.45f, 0.01f);
+        Assert.InRange(group.canvasGroup.alpha, 0.2f, 0.8f);
+        Host.Run(0.1f, 0.01f);
+        Assert.Equal(0f, group.canvasGroup.alpha);
+    }
+
+    [Fact]
+    public void AReceiptLeavesTheSavedListOnlyWhenTheCheckerAnswers()
+    {
+        Managers();
+        int status = 500;
+        var bodies = new List<string>();
+        using var checker = Checker(() => status, bodies);
+        BillingManager.LoadStore();
+        var billing = Singleton<BillingManager>.Instance;
+        int answers = 0;
+        UM_InAppPurchaseManager.Client.OnPurchaseFinished += result => billing.SendReceipt(result, (success, message) => answers++);
+
+        UM_InAppPurchaseManager.Client.SimulatePaidPurchase("gold_1");
+        Until(() => answers == 1);
+        Assert.Contains("\"productId\":\"gold_1\"", bodies[0]);
+        Assert.Equal(1, SavedReceipts());
+
+        status = 200;
+        UM_InAppPurchaseManager.Client.SimulatePaidPurchase("gold_1");
+        Until(() => answers == 2);
+        Assert.Equal(1, SavedReceipts());
+    }
+
+    [Fact]
+    public void AWatchedRewardVideoPaysTheAdRewardButton()
+    {
+        Managers();
+        ADProductTable.LoadTable();
+        var button = Inactive<ADRewardButton>("ADReward");
+        button.reward = Child<Text>(button, "Reward");
+        button.time = Child<Text>(button, "Time");
+        button.slider = Child<Image>(button, "Slider");
+        button.goldEffect = Child<SkeletonGraphic>(button, "Gold");
+        button.goldEffect.gameObject.SetActive(false);
+        button.gameObject.SetActive(true);
+        Host.Step(Frame);
+        int gold = TBVariable.hasGold;
+        int reward = ADProductTable.GetCurrentProduct().rewardItem.reward_value;
+
+        button.OnClickGetButton();
+
+        Assert.Equal(gold + reward, TBVariable.hasGold);
+        Assert.Equal(1, TBVariable.adShowCount);
+        Assert.True(button.goldEffect.gameObject.activeSelf);
+    }
+
+    /// <summary>A receipt checker on 127.0.0.1 answering every request with the given status and, for 200, an unverified result.</summary>
+    static HttpListener Checker(Func<int> status, List<string> bodies)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        BillingManager.ReceiptCheckerURL = $"http://127.0.0.1:{port}/checkreceipt/checkReceipt";
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    var context = listener.GetContext();
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        lock (bodies) bodies.Add(reader.ReadToEnd());
+                    context.Response.StatusCode = status();
+                    byte[] answer = Encoding.UTF8.GetBytes("{\"result\":{\"success\":0,\"verify_time\":0}}");
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        return listener;
+    }
+
+    static int SavedReceipts()
+    {
+        return XDocument.Parse(PlayerPrefs.GetString("PurchaseInfo")).Root.Elements("purchaseinfo").Count();
+    }
+
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; !done(); i++)
+        {
+            Assert.True(i < 500, "timed out");
+            Host.Step(Frame);
+            Thread.Sleep(10);
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using DrareTor;
+using Spine.Unity;
+using Toast.Analytics;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The game's own SDK callers against the stand-ins: Spine, billing, analytics, the reward video sample.</summary>
+public class SdkTests
+{
+    [Fact]
+    public void CatModelLoaderSwapsSkeletonKeepingClipAndQueuedNext()
+    {
+        Game.NewInstall();
+        CatTable.LoadTable();
+        var go = new GameObject("Cat");
+        var cat = go.AddComponent<SkeletonGraphic>();
+        cat.AnimationState.SetAnimation(0, "ingame_action", false);
+        cat.AnimationState.AddAnimation(0, "ingame_idle", true, 0f);
+        var loader = go.AddComponent<CatModelLoader>();
+        loader.target = cat;
+        loader.isSelectModel = true;
+        Host.Step(0.1f);
+
+        CatTable.SelectCat(CatTable.catDatas[2]);
+
+        Assert.Same(CatTable.catDatas[2].skeletonData, cat.skeletonDataAsset);
+        var current = cat.AnimationState.GetCurrent(0);
+        Assert.Equal("ingame_action", current.Animation.Name);
+        Assert.False(current.Loop);
+        Assert.Equal("ingame_idle", current.Next.Animation.Name);
+        // The re-queued idle takes over once the action clip has played.
+        Host.Run(current.AnimationEnd + 0.1f);
+        Assert.Equal("ingame_idle", cat.AnimationState.GetCurrent(0).Animation.Name);
+        Assert.True(cat.AnimationState.GetCurrent(0).Loop);
+    }
+
+    [Fact]
+    public void LoadStoreConnectsAndBuyItemEndsUnpaid()
+    {
+        Game.NewInstall();
+        ProductTable.LoadTable();
+        bool? connected = null;
+        BillingManager.LoadStore(ok => connected = ok);
+        Assert.True(connected);
+        Assert.True(UM_InAppPurchaseManager.Client.IsConnected);
+
+        UM_GameServiceManager.Instance.Connect();
+        var results = new List<string>();
+        string key = new List<string>(ProductTable.products.Keys)[0];
+        BillingManager.BuyItem(key, (success, message) => results.Add(success + " " + message));
+        Assert.Equal(new[] { "False error" }, results);
+        Assert.False(Loading.isEnable);
+    }
+
+    [Fact]
+    public void AnalyticsTracesActivationOnceAndPauseDeactivation()
+    {
+        Game.NewInstall();
+        GameAnalytics.calls.Clear();
+        var analytics = Singleton<AnalyticsManager>.Instance;
+        analytics.Init();
+        analytics.Init();
+        Host.Pause(true);
+        Host.Pause(false);
+        Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()", "traceDeactivation()", "traceActivation()" }, GameAnalytics.calls);
+    }
+
+    [Fact]
+    public void SampleMobvistaEnablesShowAfterLoadAndShowsRewardText()
+    {
+        Game.NewInstall();
+        var go = new GameObject("Sample");
+        go.SetActive(false);
+        var sample = go.AddComponent<SampleMobvista>();
+        sample._mobvistaInfo = (MobvistaInfo)ScriptableObject.CreateInstance(typeof(MobvistaInfo));
+        sample._showButton = new GameObject("Show").AddComponent<Button>();
+        sample._loadButton = new GameObject("Load").AddComponent<Button>();
+        sample._resultText = new GameObject("Result").AddComponent<Text>();
+        go.SetActive(true);
+        Host.Step(0.1f);
+
+        sample.ShowAds();
+        Assert.Equal(string.Empty, sample._resultText.text);
+        sample.LoadAds();
+        Assert.True(sample._showButton.interactable);
+        Assert.False(sample._loadButton.interactable);
+        sample.ShowAds();
+        Assert.Equal("잘했어요! 이것저것 줄거에요", sample._resultText.text);
+        Assert.False(sample._showButton.interactable);
+        Assert.True(sample._loadButton.interactable);
+    }
+}
