@@ -121,16 +121,7 @@ public class UM_GameServiceManager : SA.Common.Pattern.Singleton<UM_GameServiceM
         player = new UM_PlayerTemplate("player_" + SystemInfo.deviceUniqueIdentifier);
         if (OnPlayerConnected != null)
         {
-            foreach (Action handler in OnPlayerConnected.GetInvocationList())
-            {
-                // The event outlives the scene: a listener destroyed by a player restart
-                // (Host.Reset) is not called.
-                if (handler.Target is UnityEngine.Object listener && listener == null)
-                {
-                    continue;
-                }
-                handler();
-            }
+            OnPlayerConnected();
         }
     }
 
