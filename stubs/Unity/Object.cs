@@ -402,6 +402,13 @@ namespace UnityEngine
                 && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t);
         }
 
+        /// <summary>A new [Serializable] value; a class without a parameterless constructor is made without running one, as Unity does.</summary>
+        internal static object New(Type t)
+        {
+            return t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
+
         /// <summary>The element type of T[] or List&lt;T&gt;, else null.</summary>
         internal static Type ElementType(Type t)
         {
@@ -437,7 +444,7 @@ namespace UnityEngine
             }
             // A [Serializable] class value is never null after deserialization (nesting is cut off, as in Unity).
             if (depth > 7) return null;
-            object obj = Activator.CreateInstance(t, true);
+            object obj = New(t);
             if (v != null) CopyFields(v, obj, map);
             return obj;
         }

@@ -293,7 +293,7 @@ namespace UnityEngine
                 }
                 return items;
             }
-            object obj = current ?? Activator.CreateInstance(t, true);
+            object obj = current ?? Serialization.New(t);
             Apply(obj, v);
             return obj;
         }
