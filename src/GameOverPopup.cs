@@ -112,6 +112,7 @@ public class GameOverPopup : MonoBehaviour {
             firecrackers[i].gameObject.SetActive(false);
         }
 
+        txtGameOverReason.text = reason;
         txtScore.text = "0";
         txtBestScore.text = mPrevHighScore.ToString();
         txtIncreaseGold.text = "0";
