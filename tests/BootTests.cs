@@ -29,5 +29,11 @@ public class BootTests
         Assert.Null(Host.Find("Canvas/GDPRPopup(Clone)"));
         Assert.Equal("Stage 1", Host.Find("Canvas/Title(Clone)/StageButton/StageText").GetComponent<Text>().text);
         Assert.Contains("Canvas/Title(Clone)/PlayButton [", Host.Dump());
+
+        Game.Restart();
+        Host.Run(0.5f);
+        Assert.Null(Host.Find("Canvas/GDPRPopup(Clone)"));
+        Assert.NotNull(Host.Find("Canvas/Title(Clone)"));
+        Assert.Equal(2, TBVariable.lounchCount);
     }
 }
