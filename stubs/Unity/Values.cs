@@ -141,6 +141,12 @@ namespace UnityEngine
     {
         static System.Random s_Random = new System.Random();
 
+        /// <summary>Starts the sequence again from seed, so that it repeats.</summary>
+        public static void InitState(int seed)
+        {
+            s_Random = new System.Random(seed);
+        }
+
         /// <summary>A float between min and max, both inclusive (reversed bounds work too).</summary>
         public static float Range(float minInclusive, float maxInclusive)
         {
