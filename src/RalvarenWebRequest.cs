@@ -11,7 +11,8 @@ using UnityEngine;
 
 public partial class RalvarenWebRequest : MonoBehaviour
 {
-    private const string url = "https://pf.gameservice.example";
+    // The game server's address: the GAME_SERVER_URL setting, else the server's own.
+    public static string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://pf.gameservice.example";
     private const int ivSize = 32;
     public const string serviceName = "catris";
     public const string ralvarenKey = "YOUR_CRYPT_KEY";

@@ -317,13 +317,14 @@ public class TBGameController : MonoBehaviour
                     TBVariable.ImportData(variable);
                     CatTable.ImportData(data.GetJSONObject("CatTable"));
                     TBGameDataManager.instance.ImportData(data.GetJSONObject("TBGameDataManager"));
-
-                    GameObject title = FindWindow(TBWindowType.Title);
-                    if (title != null)
-                    {
-                        title.GetComponent<TBTitle>().ApplyUI();
-                    }
                 }
+            }
+
+            // The title shows what signing in changes: the rank line, the mail badge, hot time.
+            GameObject title = FindWindow(TBWindowType.Title);
+            if (title != null)
+            {
+                title.GetComponent<TBTitle>().ApplyUI();
             }
         });
     }
