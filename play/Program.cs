@@ -17,6 +17,7 @@ public static class Program
     {
         Host.Reset();
         Boot.Scene();
+        Host.Step(FrameTime);
 
         BlockingCollection<string> lines = new BlockingCollection<string>();
         Thread reader = new Thread(() =>
@@ -80,7 +81,11 @@ public static class Program
                 Console.WriteLine("ok");
                 break;
             case "wait":
-                Host.Run(Number(words, 1));
+                for (float waited = 0f; waited < Number(words, 1); waited += FrameTime)
+                {
+                    Thread.Sleep((int)(FrameTime * 1000));
+                    Host.Step(FrameTime);
+                }
                 Console.WriteLine("ok");
                 break;
             case "pause":
