@@ -12,6 +12,9 @@ using UnityEngine;
 public static class Program
 {
     const float FrameTime = 1f / 30f;
+    // The time a player's finger takes between two inputs, so that commands sent in one go are
+    // not refused by the game's input throttle.
+    const float FingerTime = 0.2f;
 
     public static void Main(string[] args)
     {
@@ -71,21 +74,20 @@ public static class Program
                 break;
             case "tap":
                 Console.WriteLine(Host.Tap(Arg(words, 1)) ? "ok" : "not tapped: missing, or covered by another object");
+                Wait(FingerTime);
                 break;
             case "type":
                 string[] parts = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
                 Console.WriteLine(Host.Type(Arg(words, 1), Arg(parts, 2)) ? "ok" : "no input field there");
+                Wait(FingerTime);
                 break;
             case "drag":
                 Host.Drag(Number(words, 1), Number(words, 2), Number(words, 3), Number(words, 4));
                 Console.WriteLine("ok");
+                Wait(FingerTime);
                 break;
             case "wait":
-                for (float waited = 0f; waited < Number(words, 1); waited += FrameTime)
-                {
-                    Thread.Sleep((int)(FrameTime * 1000));
-                    Host.Step(FrameTime);
-                }
+                Wait(Number(words, 1));
                 Console.WriteLine("ok");
                 break;
             case "pause":
@@ -104,6 +106,16 @@ public static class Program
                 break;
         }
         return true;
+    }
+
+    /// <summary>Lets that much time pass, frame by frame.</summary>
+    static void Wait(float seconds)
+    {
+        for (float waited = 0f; waited < seconds; waited += FrameTime)
+        {
+            Thread.Sleep((int)(FrameTime * 1000));
+            Host.Step(FrameTime);
+        }
     }
 
     static string Arg(string[] words, int i)
