@@ -68,7 +68,12 @@ namespace UnityEngine
             return Enum.TryParse(Environment.GetEnvironmentVariable(name), true, out T value) ? value : fallback;
         }
 
-        public static void OpenURL(string url) { openedURLs.Add(url); }
+        /// <summary>No browser here: the URL is recorded and shown on stderr.</summary>
+        public static void OpenURL(string url)
+        {
+            openedURLs.Add(url);
+            Console.Error.WriteLine("OpenURL: " + url);
+        }
     }
 
     /// <summary>The screen size from UNITY_SCREEN ("720x1280" by default).</summary>
