@@ -113,9 +113,8 @@ public class TBBlockTrayManager : MonoBehaviour
             nextBlock.groupType = GetNextBlock();
             nextBlock.SetArea(nextBlockArea, TBBlockGroupArea.NextArea);
 
-            // Saved timers are read only when a "timerValue" element exists, but the values come
-            // from the "dropBlock" element's attributes.
-            if (TBGameDataManager.instance.GameDoc.Root.Element("timerValue") != null)
+            // The drop timers saved on the "dropBlock" element come back with the round.
+            if (TBGameDataManager.instance.GameDoc.Root.Element("dropBlock") != null)
             {
                 blockDropTime = float.Parse( TBGameDataManager.instance.GameDoc.Root.Element("dropBlock").Attribute("time").Value );
                 blockDropTimer = float.Parse(TBGameDataManager.instance.GameDoc.Root.Element("dropBlock").Attribute("timer").Value);

@@ -284,8 +284,8 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
         StopTimer();
 
         // The bombs are copied to an array first because Hide may remove them from activeBombs
-        // while the loop is running.
-        TBBomb[] bombs = activeBombs.ToArray();
+        // while the loop is running. A resumed round keeps the bombs its saved board brought back.
+        TBBomb[] bombs = TBGameDataManager.instance.PlayFromLastStatus ? new TBBomb[0] : activeBombs.ToArray();
         foreach (TBBomb o in bombs)
         {
             o.Hide();
