@@ -170,10 +170,8 @@ public class TBVariable
     {
         get
         {
-            // The count resets when the day of month differs from the last ad's day. Only Day is
-            // compared, so an ad shown on the 5th of one month and a check on the 5th of the next
-            // keeps the old count.
-            if (adShowTime.Day != Timef.time.Day && se_adShowCount.Get() != 0) {
+            // The count resets when the date differs from the last ad's date.
+            if (adShowTime.Date != Timef.time.Date && se_adShowCount.Get() != 0) {
                 adShowCount = 0;
             }
             return se_adShowCount.Get();

@@ -60,12 +60,7 @@ namespace UnityEngine
             Time.unscaledTimeAsDouble += dt;
 
             MonoBehaviour[] all = behaviours.ToArray();
-            foreach (MonoBehaviour b in all)
-            {
-                if (b.m_Started || !Live(b)) continue;
-                b.m_Started = true;
-                if (Messages.Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
-            }
+            RunStarts(all);
             foreach (MonoBehaviour b in all)
                 if (b.m_Started && Live(b)) Messages.Call(b, "Update");
             RunInvokes();
@@ -80,6 +75,16 @@ namespace UnityEngine
                 foreach (Object o in list) DestroyNow(o);
             }
             behaviours.RemoveAll(b => b.m_Destroyed);
+        }
+
+        static void RunStarts(MonoBehaviour[] all)
+        {
+            foreach (MonoBehaviour b in all)
+            {
+                if (b.m_Started || !Live(b)) continue;
+                b.m_Started = true;
+                if (Messages.Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
+            }
         }
 
         /// <summary>Frames of dt until seconds have passed.</summary>
@@ -124,9 +129,11 @@ namespace UnityEngine
         }
 
         /// <summary>Pointer down, up and click at the centre of the object's screen rect; false (and nothing sent) when
-        /// the object is missing or something else is on top there.</summary>
+        /// the object is missing or something else is on top there. As input reaches the scene in a frame's Update,
+        /// the objects not yet started start first.</summary>
         public static bool Tap(string path)
         {
+            RunStarts(behaviours.ToArray());
             GameObject go = Find(path);
             if (go == null || !(go.m_Transform is RectTransform rt)) return false;
             Layout();
@@ -151,6 +158,7 @@ namespace UnityEngine
         /// <summary>Presses at (x1, y1), moves to (x2, y2) in steps with a frame after each, and releases there.</summary>
         public static void Drag(float x1, float y1, float x2, float y2, int steps = 10)
         {
+            RunStarts(behaviours.ToArray());
             Layout();
             EventSystem.Down(new Vector2(x1, y1));
             Step(FrameTime);
