@@ -14,10 +14,7 @@ public static class Boot
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
 
-        GameObject canvas = Inactive("Canvas", true);
-        RectTransform canvasRect = canvas.GetComponent<RectTransform>();
-        canvasRect.sizeDelta = new Vector2(Screen.width, Screen.height);
-        canvasRect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        GameObject canvas = UIRoot();
         CanvasScaler scaler = canvas.AddComponent<CanvasScaler>();
         scaler.referenceResolution = new Vector2(720, 1280);
         canvas.AddComponent<CanvasScalerSetter>().scaler = scaler;
@@ -45,6 +42,26 @@ public static class Boot
         {
             go.SetActive(true);
         }
+    }
+
+    /// <summary>
+    /// The ad SDK's sample screen instead of the game (the host's "sample" argument): the UI root
+    /// and the sample's view, whose load and show buttons drive the reward video stand-in.
+    /// </summary>
+    public static void Sample()
+    {
+        GameObject canvas = UIRoot();
+        canvas.SetActive(true);
+        UnityEngine.Object.Instantiate(Resources.Load<SampleMobvista>("SampleMobvista"), canvas.transform);
+    }
+
+    static GameObject UIRoot()
+    {
+        GameObject canvas = Inactive("Canvas", true);
+        RectTransform canvasRect = canvas.GetComponent<RectTransform>();
+        canvasRect.sizeDelta = new Vector2(Screen.width, Screen.height);
+        canvasRect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        return canvas;
     }
 
     static GameObject Inactive(string name, bool rect)

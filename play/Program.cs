@@ -6,8 +6,9 @@ using System.Threading;
 using UnityEngine;
 
 /// <summary>
-/// Plays the Unity player's part: builds the boot scene, runs frames in real time and reads one
-/// command a line from standard input (see the README).
+/// Plays the Unity player's part: builds the boot scene (or, given the argument "sample", the ad
+/// SDK's sample screen), runs frames in real time and reads one command a line from standard
+/// input (see the README).
 /// </summary>
 public static class Program
 {
@@ -19,7 +20,14 @@ public static class Program
     public static void Main(string[] args)
     {
         Host.Reset();
-        Boot.Scene();
+        if (args.Length > 0 && args[0] == "sample")
+        {
+            Boot.Sample();
+        }
+        else
+        {
+            Boot.Scene();
+        }
         Host.Step(FrameTime);
 
         BlockingCollection<string> lines = new BlockingCollection<string>();

@@ -203,8 +203,9 @@ public class AsyncWebRequest : MonoBehaviour {
 		// If the wait handle is not signalled within TIMEOUT * 1000 = 40000 ms,
 		// ScanTimeoutCallback aborts the request. The callback fires only once.
 		ThreadPool.RegisterWaitForSingleObject(awr.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), requestState, TIMEOUT * 1000, true);
-		// Polls once per frame instead of blocking the main thread on the thread-pool response.
-		while (!awr.IsCompleted) {
+		// Polls once per frame instead of blocking the main thread on the thread-pool response,
+		// until RespCallback, which runs after completion, has stored the response or the error.
+		while (!awr.IsCompleted || (requestState.webResponse == null && requestState.errorMessage == null)) {
 			yield return null;
 		}
 		bool error = false;

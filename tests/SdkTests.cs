@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using DrareTor;
 using Spine.Unity;
 using Toast.Analytics;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The game's own SDK callers against the stand-ins: Spine, billing, analytics, the reward video sample.</summary>
+/// <summary>The game's own SDK callers against the stand-ins: Spine, billing, analytics.</summary>
 public class SdkTests
 {
     [Fact]
@@ -65,30 +63,5 @@ public class SdkTests
         Host.Pause(true);
         Host.Pause(false);
         Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()", "traceDeactivation()", "traceActivation()" }, GameAnalytics.calls);
-    }
-
-    [Fact]
-    public void SampleMobvistaEnablesShowAfterLoadAndShowsRewardText()
-    {
-        Game.NewInstall();
-        var go = new GameObject("Sample");
-        go.SetActive(false);
-        var sample = go.AddComponent<SampleMobvista>();
-        sample._mobvistaInfo = (MobvistaInfo)ScriptableObject.CreateInstance(typeof(MobvistaInfo));
-        sample._showButton = new GameObject("Show").AddComponent<Button>();
-        sample._loadButton = new GameObject("Load").AddComponent<Button>();
-        sample._resultText = new GameObject("Result").AddComponent<Text>();
-        go.SetActive(true);
-        Host.Step(0.1f);
-
-        sample.ShowAds();
-        Assert.Equal(string.Empty, sample._resultText.text);
-        sample.LoadAds();
-        Assert.True(sample._showButton.interactable);
-        Assert.False(sample._loadButton.interactable);
-        sample.ShowAds();
-        Assert.Equal("잘했어요! 이것저것 줄거에요", sample._resultText.text);
-        Assert.False(sample._showButton.interactable);
-        Assert.True(sample._loadButton.interactable);
     }
 }

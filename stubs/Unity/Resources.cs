@@ -221,6 +221,8 @@ namespace UnityEngine
             if (s_Types == null)
             {
                 s_Types = new Dictionary<string, Type>();
+                // The player's scripts assemblies: those the program references, loaded or not yet.
+                foreach (AssemblyName n in Assembly.GetEntryAssembly()?.GetReferencedAssemblies() ?? new AssemblyName[0]) Assembly.Load(n);
                 foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
                 {
                     Type[] types;

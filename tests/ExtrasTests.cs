@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using I2.Loc;
+using IgaworksUnityAOS;
+using Toast.Analytics;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Title rewards (J15), links (J16), settings (J17), analytics (J22), the ad SDK sample (J23), screen parts
+/// (J25) and library calls (J26).</summary>
+public class ExtrasTests
+{
+    const string Title = "Canvas/Title(Clone)/";
+    const string Ok = "Canvas/OkPopup(Clone)/";
+    const float Frame = 1f / 30f;
+
+    static string Text(string path) { return Host.Find(path).GetComponent<Text>().text; }
+
+    /// <summary>Taps, then runs frames past the tap's throttle and the popups' tweens until every request is answered.</summary>
+    static void Tap(string path)
+    {
+        Assert.True(Host.Tap(path), path);
+        Settle();
+    }
+
+    static void Settle()
+    {
+        for (int i = 0; i < 20 || Loading.Instance != null; i++)
+        {
+            Assert.True(i < 1000, "timed out");
+            Host.Step(Frame);
+            Thread.Sleep(5);
+        }
+    }
+
+    /// <summary>What Debug.Log writes while the action runs.</summary>
+    static string Log(Action action)
+    {
+        TextWriter err = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try { action(); }
+        finally { Console.SetError(err); }
+        return log.ToString();
+    }
+
+    [Fact]
+    public void JapaneseGoldComesOnceWhenSignedInAndTheFacebookShareRewardsOnTheReturn()
+    {
+        Game.Start(consented: true);
+        Application.systemLanguage = SystemLanguage.Japanese;
+        Tap(Title + "BasicTitle/RankingButton");
+        Assert.Equal(ScriptLocalization.Get("Japan_Need"), Text(Ok + "Desc"));
+        Assert.Equal(20500, TBVariable.hasGold);
+        Tap(Ok + "OkButton");
+
+        Tap(Title + "FacebookButton");
+        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Assert.Equal(22500, TBVariable.hasGold);
+        Assert.StartsWith("https://twitter.com/intent/tweet", Assert.Single(Application.openedURLs));
+        Assert.Null(Host.Find("Canvas/FaceBookRewardPopup(Clone)"));
+        Host.Pause(true);
+        Host.Pause(false);
+        Settle();
+        Assert.NotNull(Host.Find("Canvas/FaceBookRewardPopup(Clone)"));
+        Assert.Null(Host.Find(Title + "FacebookButton"));
+
+        Game.Restart();
+        Application.systemLanguage = SystemLanguage.Japanese;
+        Tap(Title + "BasicTitle/RankingButton");
+        Assert.Null(Host.Find(Ok + "Desc"));
+        Assert.Equal(22500, TBVariable.hasGold);
+    }
+
+    [Fact]
+    public void RateOpensThePlatformsStorePageAndMoreGamesItsPage()
+    {
+        Game.Start(consented: true);
+        Tap(Title + "RateButton");
+        Tap(Title + "MoreGamesButton");
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        Tap(Title + "RateButton");
+        Assert.Equal(new[] { TBVariable.PlayStoreURL, "http://games.example/games.html", TBVariable.AppStoreURL }, Application.openedURLs);
+    }
+
+    [Fact]
+    public void SettingsShowTheCouponAndCreditPanelsAndEachCloseShutsThePopup()
+    {
+        Game.Start(consented: true);
+        const string Panel = "Canvas/SettingPopup(Clone)/Panel/";
+        foreach (string part in new[] { "Coupon", "Credit", "" })
+        {
+            Tap(Title + "BasicTitle/SettingButton");
+            if (part != "")
+            {
+                Tap(Panel + part + "Button");
+                Assert.NotNull(Host.Find(Panel + part + "Panel"));
+            }
+            Tap(Panel + (part != "" ? part + "Panel/" : "") + "CloseButton");
+            Assert.Null(Host.Find("Canvas/SettingPopup(Clone)"));
+        }
+    }
+
+    [Fact]
+    public void AnalyticsRecordActivationPausesTheTitlesPopupCleanupAndAStageClear()
+    {
+        Game.Start(consented: true);
+        Host.Pause(true);
+        Host.Pause(false);
+        Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()", "traceDeactivation()", "traceActivation()" }, GameAnalytics.calls);
+
+        Tap(Title + "StageButton");
+        Assert.Equal(new[] { "destroyAllPopups()" }, IgaworksUnityPluginAOS.LiveOps.calls);
+        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        // The stage's colour goals are met, so the next piece placed clears it.
+        TBGamePlay.instance.remainBlockCount = new int[3];
+        Host.Drag(300, 970, 320, 416);
+        Host.Run(3f);
+        Assert.NotNull(Host.Find("Canvas/StageClear(Clone)"));
+        Assert.Equal(new[] { "firstTimeExperience(StageClear_001)", "retention(StageClear_001)" }, IgaworksUnityPluginAOS.Adbrix.calls);
+    }
+
+    [Fact]
+    public void TheSampleScreenLoadsThenShowsTheVideoWithItsRewardTextAndLogsTheRewardOnClose()
+    {
+        const string Sample = "Canvas/rewardwallBridge/";
+        Game.NewInstall();
+        Boot.Sample();
+        Host.Step(Frame);
+        Assert.False(Host.Find(Sample + "ShowButton").GetComponent<Button>().interactable);
+        string log = Log(() =>
+        {
+            Assert.True(Host.Tap(Sample + "LoadButton"));
+            Assert.True(Host.Find(Sample + "ShowButton").GetComponent<Button>().interactable);
+            Assert.True(Host.Tap(Sample + "ShowButton"));
+        });
+        Assert.Equal("잘했어요! 이것저것 줄거에요", Text(Sample + "Result"));
+        Assert.False(Host.Find(Sample + "ShowButton").GetComponent<Button>().interactable);
+        Assert.Contains("RewardWallOnVideoAdClosed:Virtual Item", log);
+    }
+
+    [Fact]
+    public void ScreenPartsMoveAsTheirScriptsSay()
+    {
+        Game.Start(consented: true);
+        Host.Step(Frame);
+        Assert.Equal(1f, Host.Find("Canvas").GetComponent<CanvasScaler>().matchWidthOrHeight);
+        Assert.Equal(0.1f, Host.Find(Title + "CatShopButton").GetComponent<Image>().alphaHitTestMinimumThreshold);
+        var play = Host.Find(Title + "PlayButton").GetComponent<RaycastFilter>();
+        Assert.True(play.IsRaycastLocationValid(new Vector2(360, 360), null));
+        Assert.False(play.IsRaycastLocationValid(new Vector2(360, 300), null));
+
+        // The logo bobs up by its power (6) at half its 2 s loop; the play button's glow pulses to 0.4 and back.
+        Transform logo = Host.Find(Title + "BasicTitle/Logo").transform;
+        Image glow = Host.Find(Title + "PlayButton/Glow").GetComponent<Image>();
+        Host.Run(0.75f);
+        Assert.InRange(glow.color.a, 0.35f, 0.4f);
+        Host.Run(0.25f);
+        Assert.Equal(336f, logo.localPosition.y, 0);
+        Host.Run(0.5f);
+        Assert.InRange(glow.color.a, 0f, 0.05f);
+        Host.Run(0.5f);
+        Assert.Equal(330f, logo.localPosition.y, 0);
+
+        // The title cat idles for 10 s, then plays its action once.
+        var cat = Host.Find(Title + "Cat/Model").GetComponent<Spine.Unity.SkeletonGraphic>();
+        Assert.Equal("title_idle", cat.AnimationState.GetCurrent(0).Animation.Name);
+        Host.Run(8.1f);
+        Assert.Equal("title_action", cat.AnimationState.GetCurrent(0).Animation.Name);
+
+        Tap(Title + "StageButton");
+        Assert.Equal("sky_stage", Host.Find("Canvas/GamePlay(Clone)").GetComponent<Image>().sprite.name);
+        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Assert.Contains("OnBeginDrag : ", Log(() => Host.Drag(300, 970, 320, 416)));
+
+        TBGamePlay.GamePlayMode = TBGameMode.normal;
+        TBGameController.instance.ChangeMainUI(TBWindowType.GamePlay);
+        Host.Step(Frame);
+        Assert.Equal("sky_normal", Host.Find("Canvas/GamePlay(Clone)").GetComponent<Image>().sprite.name);
+    }
+
+    [Fact]
+    public void AsyncWebRequestRunsItsQueueInOrderAndTakesTheStatusFromTheError()
+    {
+        Game.NewInstall();
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+        port.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        var server = new Thread(() =>
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                HttpListenerContext c = listener.GetContext();
+                c.Response.StatusCode = c.Request.Url.AbsolutePath == "/ok" ? 200 : 404;
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(c.Request.HttpMethod);
+                c.Response.OutputStream.Write(body, 0, body.Length);
+                c.Response.Close();
+            }
+        });
+        server.Start();
+
+        var results = new List<string>();
+        AsyncWebRequest.Post(url + "ok", new Dictionary<string, string>(), (status, data) => results.Add(status + " " + data));
+        AsyncWebRequest.Get(url + "missing", null, (status, data) => results.Add(status + " " + data));
+        for (int i = 0; results.Count < 2; i++)
+        {
+            Assert.True(i < 1000, "timed out");
+            Host.Step(Frame);
+            Thread.Sleep(5);
+        }
+        Host.Step(Frame);
+        listener.Stop();
+        Assert.Equal(new[] { "Ok POST", "NotFound " }, results);
+        Assert.Null(GameObject.Find(AsyncWebRequest.TAG));
+    }
+
+    [Fact]
+    public void ProductButtonShowsThePriceAndPassesTheBillingAnswerOnAndTheOtherLibraryCallsAnswer()
+    {
+        Game.Start(consented: true);
+        UM_GameServiceManager.Instance.Connect();
+        string key = ProductTable.products.Keys.First();
+        var go = new GameObject("Product");
+        go.SetActive(false);
+        var button = go.AddComponent<ProductButton>();
+        button.productID = key;
+        button.txt_price = go.AddComponent<Text>();
+        button.buyAction = new ProductButton.BuyCallBack();
+        var answers = new List<string>();
+        button.buyAction.AddListener((id, success, message) => answers.Add(id + " " + success + " " + message));
+        go.SetActive(true);
+        Assert.Equal("<size=22>USD</size><size=30>0.99</size>", button.txt_price.text);
+        button.OnClickButton();
+        Assert.Equal(new[] { key + " False error" }, answers);
+
+        Singleton<AnalyticsManager>.Instance.TraceEvent("purchase", key, "fail", "", 0.99, 1);
+        Assert.Equal("traceEvent(purchase, " + key + ", fail, , 0.99, 1)", GameAnalytics.calls.Last());
+        Assert.Equal(RegionInfo.CurrentRegion.TwoLetterISORegionName, CountryFunction.GetCountry());
+    }
+}
