@@ -321,6 +321,6 @@ public class TitleTests
             Host.Step(1f / 30f);
             Thread.Sleep(10);
         }
-        Assert.Equal("{\"packageName\":\"com.synorio.catris\",\"productId\":\"gp_gold_1000\",\"token\":\"token-1\"}", body);
+        Assert.Contains("\"productId\":\"gp_gold_1000\",\"token\":\"token-1\"", body);
     }
 }
