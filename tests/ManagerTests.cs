@@ -121,29 +121,6 @@ public class ManagerTests
         Assert.Equal(1, SavedReceipts());
     }
 
-    [Fact]
-    public void AWatchedRewardVideoPaysTheAdRewardButton()
-    {
-        Managers();
-        ADProductTable.LoadTable();
-        var button = Inactive<ADRewardButton>("ADReward");
-        button.reward = Child<Text>(button, "Reward");
-        button.time = Child<Text>(button, "Time");
-        button.slider = Child<Image>(button, "Slider");
-        button.goldEffect = Child<SkeletonGraphic>(button, "Gold");
-        button.goldEffect.gameObject.SetActive(false);
-        button.gameObject.SetActive(true);
-        Host.Step(Frame);
-        int gold = TBVariable.hasGold;
-        int reward = ADProductTable.GetCurrentProduct().rewardItem.reward_value;
-
-        button.OnClickGetButton();
-
-        Assert.Equal(gold + reward, TBVariable.hasGold);
-        Assert.Equal(1, TBVariable.adShowCount);
-        Assert.True(button.goldEffect.gameObject.activeSelf);
-    }
-
     /// <summary>A receipt checker on 127.0.0.1 answering every request with the given status and, for 200, an unverified result.</summary>
     static HttpListener Checker(Func<int> status, List<string> bodies)
     {

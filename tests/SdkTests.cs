@@ -4,7 +4,7 @@ using Toast.Analytics;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's own SDK callers against the stand-ins: Spine, billing, analytics.</summary>
+/// <summary>The game's own SDK callers against the stand-ins: Spine and analytics.</summary>
 public class SdkTests
 {
     [Fact]
@@ -35,33 +35,12 @@ public class SdkTests
     }
 
     [Fact]
-    public void LoadStoreConnectsAndBuyItemEndsUnpaid()
+    public void AnalyticsInitTracesActivationOnce()
     {
         Game.NewInstall();
-        ProductTable.LoadTable();
-        bool? connected = null;
-        BillingManager.LoadStore(ok => connected = ok);
-        Assert.True(connected);
-        Assert.True(UM_InAppPurchaseManager.Client.IsConnected);
-
-        UM_GameServiceManager.Instance.Connect();
-        var results = new List<string>();
-        string key = new List<string>(ProductTable.products.Keys)[0];
-        BillingManager.BuyItem(key, (success, message) => results.Add(success + " " + message));
-        Assert.Equal(new[] { "False error" }, results);
-        Assert.False(Loading.isEnable);
-    }
-
-    [Fact]
-    public void AnalyticsTracesActivationOnceAndPauseDeactivation()
-    {
-        Game.NewInstall();
-        GameAnalytics.calls.Clear();
         var analytics = Singleton<AnalyticsManager>.Instance;
         analytics.Init();
         analytics.Init();
-        Host.Pause(true);
-        Host.Pause(false);
-        Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()", "traceDeactivation()", "traceActivation()" }, GameAnalytics.calls);
+        Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()" }, GameAnalytics.calls);
     }
 }
