@@ -86,29 +86,11 @@ public class JSONObject
     }
 
     /// <summary>
-    /// The value under key (text, long, double, bool, JSONObject or list), or null when absent.
+    /// The value under key, or null when absent (callers only test for a key's presence).
     /// </summary>
     public object Get(string key)
     {
-        JsonNode node = Node(key);
-        if (node == null)
-            return null;
-
-        switch (node.GetValueKind())
-        {
-            case JsonValueKind.Object: return new JSONObject((JsonObject)node);
-            case JsonValueKind.Array: return GetJSONList(key);
-            case JsonValueKind.True: return true;
-            case JsonValueKind.False: return false;
-            case JsonValueKind.Number:
-                {
-                    long number;
-                    if (long.TryParse(Text(node), NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
-                        return number;
-                    return double.Parse(Text(node), CultureInfo.InvariantCulture);
-                }
-            default: return Text(node);
-        }
+        return Node(key);
     }
 
     public string GetString(string key)

@@ -16,8 +16,7 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The names are the clip names. The numbers are stored in prefabs (openSound fields), so new
-    /// names go at the end.
+    /// The names are the clip names; none is the inspector fields' "no sound".
     /// </summary>
     public enum SFXName
     {

@@ -272,13 +272,13 @@ public class TBGameController : MonoBehaviour
     #region Server backup
     /// <summary>
     /// Backs the player's data up on the server under TBVariable.userId, stamped with the current
-    /// play time. saveGameData: save the running round into the data first (purchases pass it, as
-    /// the store can open over a round). evenSignedOut: back up under the device id when not
-    /// signed in; otherwise nothing is sent then.
+    /// play time, when signed in. saveGameData: save the running round into the data first
+    /// (purchases pass it, as the store can open over a round). The second flag is false in every
+    /// call, so nothing here depends on it.
     /// </summary>
-    public void ExportDataToServer(bool saveGameData = false, bool evenSignedOut = false)
+    public void ExportDataToServer(bool saveGameData = false, bool unused = false)
     {
-        if (!UM_GameServiceManager.Instance.IsConnected && !evenSignedOut)
+        if (!UM_GameServiceManager.Instance.IsConnected)
         {
             return;
         }

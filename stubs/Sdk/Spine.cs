@@ -42,11 +42,8 @@ namespace Spine
 
     public class Skeleton
     {
-        public string Skin { get; private set; }
-
         public void SetSkin(string skinName)
         {
-            Skin = skinName;
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity Ads (UnityEngine.Advertisements), with what an interstitial and banner
 // manager calls. No ad network is behind it: once initialized every placement is ready, a shown
-// ad finishes at once (ShowResult.Finished), and Banner.isShowing tells whether a banner is up.
+// ad finishes at once (ShowResult.Finished); a banner shows nothing.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -44,17 +44,12 @@ namespace UnityEngine.Advertisements
 
         public static class Banner
         {
-            /// <summary>Stand-in only: whether a banner is on screen.</summary>
-            public static bool isShowing { get; private set; }
-
             public static void Show(string placementId = null)
             {
-                isShowing = isInitialized;
             }
 
             public static void Hide(bool destroy = false)
             {
-                isShowing = false;
             }
         }
     }

@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public Vector2 screenPosition;
     }
 
     public class PointerEventData
@@ -24,7 +23,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta;
         public Vector2 pressPosition;
         public RaycastResult pointerCurrentRaycast;
-        public RaycastResult pointerPressRaycast;
         public GameObject pointerPress;
         public GameObject pointerDrag;
         public bool dragging;
@@ -80,14 +78,13 @@ namespace UnityEngine.EventSystems
         {
             e.delta = point - e.position;
             e.position = point;
-            e.pointerCurrentRaycast = new RaycastResult { gameObject = Raycast(point), screenPosition = point };
+            e.pointerCurrentRaycast = new RaycastResult { gameObject = Raycast(point) };
         }
 
         internal static void Down(Vector2 point)
         {
             var e = s_Pointer = new PointerEventData { position = point, pressPosition = point, eligibleForClick = true };
             Hover(e, point);
-            e.pointerPressRaycast = e.pointerCurrentRaycast;
             GameObject hit = e.pointerCurrentRaycast.gameObject;
             GameObject pressed = Handler<IPointerDownHandler>(hit);
             Execute<IPointerDownHandler>(pressed, h => h.OnPointerDown(e));

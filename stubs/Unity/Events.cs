@@ -6,9 +6,6 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public enum PersistentListenerMode { EventDefined = 0, Void = 1, Object = 2, Int = 3, Float = 4, String = 5, Bool = 6 }
@@ -81,33 +78,18 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Listeners.Remove(call); }
         public void Invoke()
         {
-            foreach (Delegate d in InvokePersistent()) ((UnityAction)d)();
+            InvokePersistent();
         }
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Listeners.Remove(call); }
         public void Invoke(T0 arg0)
         {
-            foreach (Delegate d in InvokePersistent(arg0)) ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { m_Listeners.Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in InvokePersistent(arg0, arg1)) ((UnityAction<T0, T1>)d)(arg0, arg1);
+            InvokePersistent(arg0);
         }
     }
 
@@ -115,7 +97,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { m_Listeners.Remove(call); }
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
             foreach (Delegate d in InvokePersistent(arg0, arg1, arg2)) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);

@@ -49,7 +49,7 @@ namespace UnityEngine
             Application.Init();
         }
 
-        /// <summary>One frame: Start (once, before the first Update), Update, due invokes, coroutines, LateUpdate, layout,
+        /// <summary>One frame: Start (once, before the first Update), Update, due invokes, coroutines, layout,
         /// then the objects destroyed during the frame.</summary>
         public static void Step(float dt)
         {
@@ -65,8 +65,6 @@ namespace UnityEngine
                 if (b.m_Started && Live(b)) Messages.Call(b, "Update");
             RunInvokes();
             RunCoroutines();
-            foreach (MonoBehaviour b in all)
-                if (b.m_Started && Live(b)) Messages.Call(b, "LateUpdate");
             Layout();
             while (s_ToDestroy.Count > 0)
             {

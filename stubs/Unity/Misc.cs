@@ -19,8 +19,6 @@ namespace UnityEngine
         public static double timeAsDouble { get; internal set; }
         public static float time { get { return (float)timeAsDouble; } }
         internal static double unscaledTimeAsDouble { get; set; }
-        /// <summary>Simulated, like every time here: the seconds the driver has run.</summary>
-        public static float realtimeSinceStartup { get { return (float)unscaledTimeAsDouble; } }
         public static int frameCount { get; internal set; }
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = Math.Max(0f, value); } }
     }
@@ -190,7 +188,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f;
         double m_PlayEnd = -1;
         readonly List<double> m_OneShotEnds = new List<double>();
 

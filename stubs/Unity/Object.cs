@@ -65,11 +65,8 @@ namespace UnityEngine
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -124,16 +121,12 @@ namespace UnityEngine
             if (routine != null && routine.m_Owner == this) routine.m_Done = true;
         }
         public void StopCoroutine(string methodName) { Host.StopCoroutines(this, methodName); }
-        public void StopAllCoroutines() { Host.StopCoroutines(this, null); }
 
         /// <summary>Calls the method of that name after time seconds of scaled time.</summary>
         public void Invoke(string methodName, float time)
         {
             Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, at = Time.timeAsDouble + time, frame = Time.frameCount });
         }
-        public void CancelInvoke() { Host.invokes.RemoveAll(i => i.owner == this); }
-        public void CancelInvoke(string methodName) { Host.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-        public bool IsInvoking(string methodName) { return Host.invokes.Exists(i => i.owner == this && i.method == methodName); }
     }
 
     public class ScriptableObject : Object
@@ -148,8 +141,6 @@ namespace UnityEngine
         internal bool m_Active = true;
         internal bool m_InScene; // false for a prefab template
         internal string m_Tag = "Untagged";
-
-        public GameObject() : this("New Game Object") { }
 
         /// <summary>A new active object at the root of the scene.</summary>
         public GameObject(string name) : this(name, true, typeof(Transform))
@@ -246,12 +237,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            T[] all = GetComponentsInChildren<T>();
-            return all.Length > 0 ? all[0] : default(T);
-        }
-
         /// <summary>This object's and its descendants' components, in hierarchy order; inactive objects are left out unless asked.</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -268,17 +253,6 @@ namespace UnityEngine
                 if (includeInactive || child.m_GameObject.m_Active) Collect(child.m_GameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
-            {
-                if (!t.m_GameObject.activeInHierarchy) continue;
-                T found = t.m_GameObject.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return default(T);
-        }
-
         /// <summary>Calls the method of that name on every MonoBehaviour of this (active) object.</summary>
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -291,18 +265,11 @@ namespace UnityEngine
         }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
-        /// <summary>An active scene object by name, or by path when the name holds '/' ("/Root/Child" from a root).</summary>
+        /// <summary>The first active scene object of that name.</summary>
         public static GameObject Find(string name)
         {
-            bool rooted = name.StartsWith("/");
-            string[] path = name.TrimStart('/').Split('/');
             foreach (GameObject go in Host.SceneObjects())
-            {
-                if (rooted && (object)go.m_Transform.m_Parent != null) continue;
-                if (go.m_Name != path[0]) continue;
-                Transform t = Host.FindPath(go.m_Transform, path, 1, true);
-                if ((object)t != null) return t.m_GameObject;
-            }
+                if (go.m_Name == name) return go;
             return null;
         }
     }
@@ -458,13 +425,6 @@ namespace UnityEngine
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.m_GameObject;
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            if ((object)src == null)
-            {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                Serialization.CopyFields(original, copy, map);
-                copy.m_Name = original.name + "(Clone)";
-                return copy;
-            }
             var components = new List<Component>();
             GameObject root = CopyTree(src, map, components);
             foreach (Component c in components) Serialization.CopyFields(c, map[c], map);

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine (part 9: Resources.Load from <output>/Resources and the JSON prefab loader).
 //
 // Resources.Load(path) looks for a file under <AppContext.BaseDirectory>/Resources (src/Resources in the repo) whose path
-// without extension is `path` (case-insensitive): .prefab -> GameObject template, .txt/.bytes/.json/.csv/.xml -> TextAsset,
-// .png/.jpg -> Sprite (name = file name, rect = image size), .wav -> AudioClip (length from the header), .asset -> a
+// without extension is `path` (case-insensitive): .prefab -> GameObject template, .txt/.bytes -> TextAsset,
+// .png -> Sprite (name = file name, rect = image size), .wav -> AudioClip (length from the header), .asset -> a
 // ScriptableObject of the requested type with its JSON fields applied as below. Missing -> null. An asset loads once.
 //
 // Prefab format (src/Resources/<Path>.prefab), JSON mirroring Unity's serialization (comments and trailing commas allowed):
@@ -101,8 +101,8 @@ namespace UnityEngine
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
                 case ".prefab": type = typeof(GameObject); break;
-                case ".txt": case ".bytes": case ".json": case ".csv": case ".xml": type = typeof(TextAsset); break;
-                case ".png": case ".jpg": type = typeof(Sprite); break;
+                case ".txt": case ".bytes": type = typeof(TextAsset); break;
+                case ".png": type = typeof(Sprite); break;
                 case ".wav": type = typeof(AudioClip); break;
                 case ".asset": return typeof(ScriptableObject).IsAssignableFrom(wanted) && !wanted.IsAbstract ? wanted : null;
                 default: return null;

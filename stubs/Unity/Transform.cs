@@ -33,7 +33,6 @@ namespace UnityEngine
         public Transform parent { get { return m_Parent; } set { SetParent(value); } }
 
         public int childCount { get { return m_Children.Count; } }
-        public Transform GetChild(int index) { return m_Children[index]; }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
 
@@ -82,8 +81,6 @@ namespace UnityEngine
                 if (t == parent) return true;
             return false;
         }
-
-        public int GetSiblingIndex() { return Siblings == null ? 0 : Siblings.IndexOf(this); }
 
         public void SetSiblingIndex(int index)
         {
