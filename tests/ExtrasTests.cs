@@ -152,7 +152,8 @@ public class ExtrasTests
     {
         Game.Start(consented: true);
         Host.Step(Frame);
-        Assert.Equal(1f, Host.Find("Canvas").GetComponent<CanvasScaler>().matchWidthOrHeight);
+        CanvasScaler scaler = Host.Find("Canvas").GetComponent<CanvasScaler>();
+        Assert.Equal(1f, scaler.matchWidthOrHeight);
         Assert.Equal(0.1f, Host.Find(Title + "CatShopButton").GetComponent<Image>().alphaHitTestMinimumThreshold);
         var play = Host.Find(Title + "PlayButton").GetComponent<RaycastFilter>();
         Assert.True(play.IsRaycastLocationValid(new Vector2(360, 360), null));
@@ -174,7 +175,7 @@ public class ExtrasTests
         var cat = Host.Find(Title + "Cat/Model").GetComponent<Spine.Unity.SkeletonGraphic>();
         Assert.Equal("title_idle", cat.AnimationState.GetCurrent(0).Animation.Name);
         Host.Run(8.1f);
-        Assert.Equal("title_action", cat.AnimationState.GetCurrent(0).Animation.Name);
+        Assert.Contains("Title(Clone)/Cat/Model [210,530 300x300] SkeletonGraphic(fat_00 title_action a=1)", Host.Dump());
 
         Tap(Title + "StageButton");
         Assert.Equal("sky_stage", Host.Find("Canvas/GamePlay(Clone)").GetComponent<Image>().sprite.name);
@@ -186,6 +187,11 @@ public class ExtrasTests
         TBGameController.instance.ChangeMainUI(TBWindowType.GamePlay);
         Host.Step(Frame);
         Assert.Equal("sky_normal", Host.Find("Canvas/GamePlay(Clone)").GetComponent<Image>().sprite.name);
+        // Against a 1080x1920 reference, the screen's height matched gives the canvas scale 2/3 and the reference's size.
+        scaler.referenceResolution = new Vector2(1080, 1920);
+        Host.Step(Frame);
+        Assert.Equal(2f / 3f, scaler.transform.localScale.x, 4);
+        Assert.Equal(1920f, ((RectTransform)scaler.transform).sizeDelta.y, 2);
     }
 
     [Fact]

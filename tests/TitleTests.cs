@@ -59,6 +59,7 @@ public class TitleTests
         Assert.Null(Host.Find(Shop + "BuyButton"));
         Tap(Shop + "EquipButton");
         Assert.Equal(1, CatTable.equipCatID);
+        Assert.Contains("Title(Clone)/Cat/Model [", Host.Dump().Split('\n').Single(l => l.Contains("SkeletonGraphic(fat_01 title_idle a=1)")));
 
         // The in-app cat goes through billing: signed out the login prompt comes first, then the unpaid answer.
         Tap(Shop + "Content/Cat3");

@@ -1,7 +1,8 @@
 // Stand-ins for the analytics SDKs: Toast Analytics (Toast.Analytics.GameAnalytics) and IGAWorks
 // (IgaworksUnityAOS.IgaworksUnityPluginAOS.Adbrix/LiveOps on Android, AdBrixPluginIOS and
 // LiveOpsPluginIOS on iOS). Nothing is sent anywhere: each call is recorded, as
-// "method(arg1, arg2, ...)", in the public static list `calls` of its class.
+// "method(arg1, arg2, ...)", in the public static list `calls` of its class, and shown on stderr.
+using System;
 using System.Collections.Generic;
 
 static class CallRecord
@@ -9,6 +10,7 @@ static class CallRecord
     internal static void Add(List<string> calls, string method, params object[] args)
     {
         calls.Add(method + "(" + string.Join(", ", args) + ")");
+        Console.Error.WriteLine("Analytics: " + calls[calls.Count - 1]);
     }
 }
 

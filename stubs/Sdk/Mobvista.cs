@@ -2,7 +2,7 @@
 // No ad network is behind it: a video loads at once and a shown video plays and closes at once,
 // converted (watched to the end). Like the native SDK, it reports back by SendMessage to the
 // object named "rewardwallBridge": onVideoLoadSuccess, onVideoLoadFail, onAdShow, onShowFail and
-// onAdClose (the JSON of an MVRewardAdInfo).
+// onAdClose (the JSON of an MVRewardAdInfo). A shown video is written on stderr.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -58,6 +58,7 @@ namespace AssemblyCSharpMVpass
                 Send("onShowFail", "video not ready");
                 return;
             }
+            Console.Error.WriteLine("Mobvista: shows the reward video " + unitId);
             Send("onAdShow", unitId);
             MVRewardAdInfo info = new MVRewardAdInfo { converted = true, rewardName = "Virtual Item" };
             Send("onAdClose", JsonSerializer.Serialize(info, new JsonSerializerOptions { IncludeFields = true }));

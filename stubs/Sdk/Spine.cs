@@ -1,9 +1,11 @@
 // Stand-in for the Spine runtime (spine-csharp and spine-unity): SkeletonGraphic, its AnimationState
 // and TrackEntry, Skeleton.SetSkin, SkeletonDataAsset and BoneFollowerGraphic. It draws nothing; it
 // keeps what each track plays and moves a non-looping entry on to its queued next one when its
-// length has run out in game time. Animation lengths come from the skeleton data asset, a JSON
-// .asset file under Resources: { "animations": [ { "name": "hit", "length": 0.8 } ] }; an animation
-// it does not list lasts SkeletonDataAsset.DefaultLength seconds ({} lists none).
+// length has run out in game time. The skeleton's name and animation lengths come from the skeleton
+// data asset, a JSON .asset file under Resources:
+// { "skeletonName": "fat_01", "animations": [ { "name": "hit", "length": 0.8 } ] }; an animation it
+// does not list lasts SkeletonDataAsset.DefaultLength seconds. Host.Dump shows a SkeletonGraphic as
+// its skeleton's name and track 0's animation.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -132,6 +134,7 @@ namespace Spine.Unity
             public float length;
         }
 
+        public string skeletonName;
         public List<AnimationLength> animations = new List<AnimationLength>();
 
         public float GetLength(string animationName)
@@ -164,6 +167,13 @@ namespace Spine.Unity
             {
                 state.Update(Time.deltaTime);
             }
+        }
+
+        internal override string Describe()
+        {
+            TrackEntry current = state != null ? state.GetCurrent(0) : null;
+            return "SkeletonGraphic(" + (skeletonDataAsset != null ? skeletonDataAsset.skeletonName : "none")
+                + (current != null ? " " + current.Animation.Name : "") + " a=" + Alpha() + ")";
         }
 
         public void Clear()

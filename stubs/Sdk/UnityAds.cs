@@ -1,6 +1,6 @@
 // Stand-in for Unity Ads (UnityEngine.Advertisements), with what an interstitial and banner
 // manager calls. No ad network is behind it: once initialized every placement is ready, a shown
-// ad finishes at once (ShowResult.Finished); a banner shows nothing.
+// ad finishes at once (ShowResult.Finished). What is shown is written on stderr.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -36,6 +36,10 @@ namespace UnityEngine.Advertisements
         /// <summary>Shows the ad, which finishes at once; before Initialize it fails.</summary>
         public static void Show(string placementId = null, ShowOptions showOptions = null)
         {
+            if (isInitialized)
+            {
+                Console.Error.WriteLine("Unity Ads: shows the ad " + placementId);
+            }
             if (showOptions != null && showOptions.resultCallback != null)
             {
                 showOptions.resultCallback(isInitialized ? ShowResult.Finished : ShowResult.Failed);
@@ -46,6 +50,7 @@ namespace UnityEngine.Advertisements
         {
             public static void Show(string placementId = null)
             {
+                Console.Error.WriteLine("Unity Ads: shows the banner " + placementId);
             }
 
             public static void Hide(bool destroy = false)

@@ -172,9 +172,11 @@ namespace UnityEngine
 
         /// <summary>One line per active object with a Graphic, Button, Toggle or InputField, in draw order:
         /// path [x,y wxh] then e.g. Image(sprite a=1) Text("..." a=1) Button(on|off) Toggle(checked|unchecked) InputField("...").
-        /// The rect is the screen rect (origin bottom left); alpha includes the enclosing CanvasGroups.</summary>
+        /// The rect is the screen rect (origin bottom left); alpha includes the enclosing CanvasGroups. The objects not yet
+        /// started start first, as before a frame is drawn.</summary>
         public static string Dump()
         {
+            RunStarts(behaviours.ToArray());
             Layout();
             var sb = new StringBuilder();
             foreach (GameObject go in SceneObjects())

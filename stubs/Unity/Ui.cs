@@ -238,6 +238,8 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>Scale with screen size: each frame its canvas gets the scale 2^lerp(log2(screen width / reference width),
+    /// log2(screen height / reference height), matchWidthOrHeight), the size screen / scale, and the screen's centre.</summary>
     public class CanvasScaler : UIBehaviour
     {
         [SerializeField] Vector2 m_ReferenceResolution = new Vector2(800, 600);
@@ -245,5 +247,16 @@ namespace UnityEngine.UI
 
         public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
         public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
+
+        void Update()
+        {
+            var rt = transform as RectTransform;
+            if (rt == null) return;
+            double logWidth = Math.Log2(Screen.width / m_ReferenceResolution.x), logHeight = Math.Log2(Screen.height / m_ReferenceResolution.y);
+            float scale = (float)Math.Pow(2, logWidth + (logHeight - logWidth) * m_MatchWidthOrHeight);
+            rt.localScale = new Vector3(scale, scale, scale);
+            rt.sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
+            rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        }
     }
 }
