@@ -55,7 +55,7 @@ public static class Boot
         UnityEngine.Object.Instantiate(Resources.Load<SampleMobvista>("SampleMobvista"), canvas.transform);
     }
 
-    static GameObject UIRoot()
+    internal static GameObject UIRoot()
     {
         GameObject canvas = Inactive("Canvas", true);
         RectTransform canvasRect = canvas.GetComponent<RectTransform>();

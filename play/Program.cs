@@ -7,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// Plays the Unity player's part: builds the boot scene (or, given the argument "sample", the ad
-/// SDK's sample screen), runs frames in real time and reads one command a line from standard
+/// SDK's sample screen; given "library", the library example), runs frames in real time and reads one command a line from standard
 /// input (see the README).
 /// </summary>
 public static class Program
@@ -23,6 +23,10 @@ public static class Program
         if (args.Length > 0 && args[0] == "sample")
         {
             Boot.Sample();
+        }
+        else if (args.Length > 0 && args[0] == "library")
+        {
+            Library.Scene();
         }
         else
         {
