@@ -1,7 +1,8 @@
 // Stand-ins for the analytics SDKs: Toast Analytics (Toast.Analytics.GameAnalytics) and IGAWorks
 // (IgaworksUnityAOS.IgaworksUnityPluginAOS.Adbrix/LiveOps on Android, AdBrixPluginIOS and
-// LiveOpsPluginIOS on iOS). Nothing is sent anywhere: each call is recorded, as
-// "method(arg1, arg2, ...)", in the public static list `calls` of its class, and shown on stderr.
+// LiveOpsPluginIOS on iOS). Nothing is sent anywhere: each call is shown on stderr, as
+// "method(arg1, arg2, ...)", and the Android ones are also recorded in the public static list `calls`
+// of their class.
 using System;
 using System.Collections.Generic;
 
@@ -9,8 +10,12 @@ static class CallRecord
 {
     internal static void Add(List<string> calls, string method, params object[] args)
     {
-        calls.Add(method + "(" + string.Join(", ", args) + ")");
-        Console.Error.WriteLine("Analytics: " + calls[calls.Count - 1]);
+        string call = method + "(" + string.Join(", ", args) + ")";
+        if (calls != null)
+        {
+            calls.Add(call);
+        }
+        Console.Error.WriteLine("Analytics: " + call);
     }
 }
 
@@ -75,25 +80,21 @@ namespace IgaworksUnityAOS
 
 public class AdBrixPluginIOS
 {
-    public static readonly List<string> calls = new List<string>();
-
     public static void FirstTimeExperience(string name)
     {
-        CallRecord.Add(calls, "FirstTimeExperience", name);
+        CallRecord.Add(null, "FirstTimeExperience", name);
     }
 
     public static void Retention(string name)
     {
-        CallRecord.Add(calls, "Retention", name);
+        CallRecord.Add(null, "Retention", name);
     }
 }
 
 public class LiveOpsPluginIOS
 {
-    public static readonly List<string> calls = new List<string>();
-
     public static void LiveOpsPopupDestroyAllPopups()
     {
-        CallRecord.Add(calls, "LiveOpsPopupDestroyAllPopups");
+        CallRecord.Add(null, "LiveOpsPopupDestroyAllPopups");
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for I2 Localization (I2.Loc): ScriptLocalization.Get reads the terms file that ships in
 // Resources (I2Languages.txt: UTF-8 TSV, first row "Key<TAB>English<TAB>...", one row per term, the
-// two characters \n standing for a newline) in LocalizationManager.CurrentLanguage. A term the file
-// does not translate into that language comes back as the term itself.
+// two characters \n standing for a newline) in English. A term the file does not translate comes
+// back as the term itself. No language is switched, so OnLocalizeEvent is never raised.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,23 +13,6 @@ namespace I2.Loc
         static string currentLanguage = "English";
 
         public static event Action OnLocalizeEvent;
-
-        /// <summary>Setting another language re-localizes: OnLocalizeEvent is raised.</summary>
-        public static string CurrentLanguage
-        {
-            get { return currentLanguage; }
-            set
-            {
-                if (currentLanguage != value)
-                {
-                    currentLanguage = value;
-                    if (OnLocalizeEvent != null)
-                    {
-                        OnLocalizeEvent();
-                    }
-                }
-            }
-        }
 
         static Dictionary<string, string[]> terms;
         static List<string> languages;

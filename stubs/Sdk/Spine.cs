@@ -37,7 +37,7 @@ namespace Spine
         internal float trackTime;
 
         public Animation Animation { get { return animation; } }
-        public bool Loop { get { return loop; } set { loop = value; } }
+        public bool Loop { get { return loop; } }
         public float AnimationEnd { get { return animation.duration; } }
         public TrackEntry Next { get { return next; } }
     }

@@ -8,7 +8,6 @@ namespace UnityEngine.Advertisements
     public enum ShowResult
     {
         Failed,
-        Skipped,
         Finished
     }
 
@@ -22,7 +21,7 @@ namespace UnityEngine.Advertisements
         public static bool isInitialized { get; private set; }
 
         /// <summary>Starts the SDK; no banner is up yet.</summary>
-        public static void Initialize(string gameId, bool testMode = false)
+        public static void Initialize(string gameId)
         {
             isInitialized = true;
             Banner.Hide();
@@ -53,7 +52,7 @@ namespace UnityEngine.Advertisements
                 Console.Error.WriteLine("Unity Ads: shows the banner " + placementId);
             }
 
-            public static void Hide(bool destroy = false)
+            public static void Hide()
             {
             }
         }

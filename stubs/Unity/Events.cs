@@ -8,7 +8,7 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public enum PersistentListenerMode { EventDefined = 0, Void = 1, Object = 2, Int = 3, Float = 4, String = 5, Bool = 6 }
+    public enum PersistentListenerMode { EventDefined = 0, Void = 1, Int = 3, Float = 4, String = 5, Bool = 6 }
 
     /// <summary>A call wired in a prefab: a public method of the target, with a fixed argument or the event's own.</summary>
     [Serializable]

@@ -43,7 +43,6 @@ namespace UnityEngine
             Time.frameCount = 0;
             Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.timeAsDouble = Time.unscaledTimeAsDouble = 0;
-            Time.timeScale = 1f;
             PlayerPrefs.Load(prefsPath);
             Resources.Clear();
             Application.Init();
@@ -55,7 +54,7 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.unscaledDeltaTime = dt;
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             Time.timeAsDouble += Time.deltaTime;
             Time.unscaledTimeAsDouble += dt;
 
@@ -100,7 +99,6 @@ namespace UnityEngine
         {
             Broadcast("OnApplicationQuit", null);
             foreach (Transform t in roots.ToArray()) DestroyNow(t.m_GameObject);
-            Application.isPlaying = false;
         }
 
         static void Broadcast(string message, object arg)
@@ -153,14 +151,14 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Presses at (x1, y1), moves to (x2, y2) in steps with a frame after each, and releases there.</summary>
-        public static void Drag(float x1, float y1, float x2, float y2, int steps = 10)
+        /// <summary>Presses at (x1, y1), moves to (x2, y2) in ten steps with a frame after each, and releases there.</summary>
+        public static void Drag(float x1, float y1, float x2, float y2)
         {
+            const int steps = 10;
             RunStarts(behaviours.ToArray());
             Layout();
             EventSystem.Down(new Vector2(x1, y1));
             Step(FrameTime);
-            steps = Math.Max(1, steps);
             for (int i = 1; i <= steps; i++)
             {
                 float t = (float)i / steps;

@@ -12,15 +12,12 @@ namespace UnityEngine
     /// <summary>Frame time, advanced by Host.Step.</summary>
     public static class Time
     {
-        static float s_TimeScale = 1f;
-
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static double timeAsDouble { get; internal set; }
+        internal static double timeAsDouble { get; set; }
         public static float time { get { return (float)timeAsDouble; } }
         internal static double unscaledTimeAsDouble { get; set; }
-        public static int frameCount { get; internal set; }
-        public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = Math.Max(0f, value); } }
+        internal static int frameCount { get; set; }
     }
 
     /// <summary>Logs to stderr, so stdout stays the host's.</summary>
@@ -47,7 +44,6 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform { get; set; }
         public static SystemLanguage systemLanguage { get; set; }
-        public static bool isPlaying { get; internal set; }
         /// <summary>Every URL OpenURL was asked to open, in order.</summary>
         public static readonly List<string> openedURLs = new List<string>();
 
@@ -57,7 +53,6 @@ namespace UnityEngine
         {
             platform = Setting("UNITY_PLATFORM", RuntimePlatform.Android);
             systemLanguage = Setting("UNITY_LANGUAGE", SystemLanguage.English);
-            isPlaying = true;
             openedURLs.Clear();
         }
 
@@ -163,7 +158,6 @@ namespace UnityEngine
     {
         internal byte[] m_Bytes;
 
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
         public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
@@ -214,7 +208,7 @@ namespace UnityEngine
             m_OneShotEnds.Clear();
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip == null || !isActiveAndEnabled) return;
             m_OneShotEnds.Add(Now + clip.length);
@@ -267,8 +261,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public static class Physics2D
@@ -280,7 +272,7 @@ namespace UnityEngine
             foreach (GameObject go in Host.SceneObjects())
                 foreach (Component c in go.m_Components)
                     if (c is BoxCollider2D box && box.enabled && box.worldRect.Contains(origin))
-                        return new RaycastHit2D { collider = box, point = origin };
+                        return new RaycastHit2D { collider = box };
             return new RaycastHit2D();
         }
     }
@@ -319,21 +311,13 @@ namespace UnityEngine
 
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public readonly float height;
-        public SpaceAttribute() { height = 8; }
-        public SpaceAttribute(float height) { this.height = height; }
-    }
+    public class SpaceAttribute : PropertyAttribute { }
 }

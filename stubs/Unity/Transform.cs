@@ -29,8 +29,7 @@ namespace UnityEngine
             return new Vector3(b.x != 0 ? a.x / b.x : 0, b.y != 0 ? a.y / b.y : 0, b.z != 0 ? a.z / b.z : 0);
         }
 
-        /// <summary>Setting the parent keeps the world position, as SetParent(parent) does.</summary>
-        public Transform parent { get { return m_Parent; } set { SetParent(value); } }
+        public Transform parent { get { return m_Parent; } }
 
         public int childCount { get { return m_Children.Count; } }
 

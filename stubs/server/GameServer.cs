@@ -25,28 +25,24 @@ public class GameServer
     /// <summary>The address to post to (GAME_SERVER_URL).</summary>
     public string Url { get; private set; }
 
-    /// <summary>Added to the server's clock, so that getCurrentTime can reach any hour.</summary>
-    public TimeSpan ClockOffset;
-
     HttpListener m_listener = new HttpListener();
     JsonObject m_data;
     // { "backups": { uid: data }, "done": { uid: [ "mail:<id>", "coupon:<code>" ] } }
     JsonObject m_state;
     string m_statePath;
+    // Added to the server's clock, so that getCurrentTime can reach any hour.
+    TimeSpan m_clockOffset;
 
-    /// <summary>Serves on 127.0.0.1:port (0: a free port) until Stop.</summary>
-    public static GameServer Start(string statePath, TimeSpan clockOffset = default(TimeSpan), int port = 0)
+    /// <summary>Serves on a free port of 127.0.0.1 until Stop.</summary>
+    public static GameServer Start(string statePath, TimeSpan clockOffset = default(TimeSpan))
     {
-        if (port == 0)
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
 
         GameServer server = new GameServer();
-        server.ClockOffset = clockOffset;
+        server.m_clockOffset = clockOffset;
         server.m_statePath = statePath;
         server.m_data = JsonNode.Parse(File.ReadAllText(DataPath)).AsObject();
         server.m_state = File.Exists(statePath) ? JsonNode.Parse(File.ReadAllText(statePath)).AsObject() : new JsonObject();
@@ -66,13 +62,13 @@ public class GameServer
     }
 
     /// <summary>Settings: GAME_SERVER_STATE (the state file, default gameserver.json in the current
-    /// folder), GAME_SERVER_TIME_OFFSET (a TimeSpan such as "5:00" or "-1.02:00"); the first
-    /// argument is the port (default: a free one). Prints the URL, then serves until killed.</summary>
+    /// folder), GAME_SERVER_TIME_OFFSET (a TimeSpan such as "5:00" or "-1.02:00"). Prints the URL,
+    /// then serves until killed.</summary>
     public static void Main(string[] args)
     {
         string offset = Environment.GetEnvironmentVariable("GAME_SERVER_TIME_OFFSET") ?? "0";
         GameServer server = Start(Environment.GetEnvironmentVariable("GAME_SERVER_STATE") ?? "gameserver.json",
-            TimeSpan.Parse(offset, CultureInfo.InvariantCulture), args.Length > 0 ? int.Parse(args[0]) : 0);
+            TimeSpan.Parse(offset, CultureInfo.InvariantCulture));
         Console.WriteLine(server.Url);
         Thread.Sleep(Timeout.Infinite);
     }
@@ -148,7 +144,7 @@ public class GameServer
             case "cryptTest":
                 return request;
             case "getCurrentTime":
-                return new JsonObject { ["currentTime"] = (DateTimeOffset.UtcNow + ClockOffset).ToUnixTimeMilliseconds() };
+                return new JsonObject { ["currentTime"] = (DateTimeOffset.UtcNow + m_clockOffset).ToUnixTimeMilliseconds() };
             case "getMailList":
                 {
                     string uid = (string)request["userId"];
@@ -187,7 +183,7 @@ public class GameServer
                     JsonNode coupon = Find("coupons", "code", code);
                     int detail = coupon == null ? 1
                         : Done(uid).Contains("coupon:" + code) ? 2
-                        : coupon["expires"] != null && DateTimeOffset.Parse((string)coupon["expires"], CultureInfo.InvariantCulture) < DateTimeOffset.UtcNow + ClockOffset ? 3
+                        : coupon["expires"] != null && DateTimeOffset.Parse((string)coupon["expires"], CultureInfo.InvariantCulture) < DateTimeOffset.UtcNow + m_clockOffset ? 3
                         : 0;
                     if (detail == 0)
                     {
