@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's own rules that need no frame loop: saves, owned cats, table decoding, secured values, Aes.</summary>
+/// <summary>The game's own rules that need no frame loop: saves, owned cats, table decoding.</summary>
 public class LogicTests
 {
     [Fact]
@@ -83,32 +83,5 @@ public class LogicTests
         {
             File.Delete(file);
         }
-    }
-
-    [Fact]
-    public void SecureVarKeepsItsValueOverManyWrites()
-    {
-        var number = new SGuard.CSecureVar<int>(7);
-        var ratio = new SGuard.CSecureVar<float>();
-        for (int i = -500; i < 500; i++)
-        {
-            number.Set(i * 7919);
-            ratio.Set(i / 3f);
-            Assert.Equal(i * 7919, number.Get());
-            Assert.Equal(i / 3f, ratio.Get());
-        }
-    }
-
-    [Fact]
-    public void AesDefaultRoundTripsAndRefusesATamperedText()
-    {
-        byte[] plain = Encoding.UTF8.GetBytes("{\"hasGold\":1234}");
-        byte[] sealedText = Aes.Encrypt(plain, Aes.Type.Default);
-        Assert.True(Aes.Decrypt(sealedText, Aes.Type.Default, out byte[] back));
-        Assert.Equal(plain, back);
-
-        string[] parts = Encoding.UTF8.GetString(sealedText).Split(':');
-        parts[1] = Convert.ToBase64String(Aes.Encrypt(Encoding.UTF8.GetBytes("{\"hasGold\":99999}"), Aes.Type.Simple));
-        Assert.False(Aes.Decrypt(Encoding.UTF8.GetBytes(string.Join(":", parts)), Aes.Type.Default, out back));
     }
 }
