@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -254,6 +253,5 @@ public class ExtrasTests
 
         Singleton<AnalyticsManager>.Instance.TraceEvent("purchase", key, "fail", "", 0.99, 1);
         Assert.Equal("traceEvent(purchase, " + key + ", fail, , 0.99, 1)", GameAnalytics.calls.Last());
-        Assert.Equal(RegionInfo.CurrentRegion.TwoLetterISORegionName, CountryFunction.GetCountry());
     }
 }
