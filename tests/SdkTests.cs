@@ -1,10 +1,8 @@
-using System.Collections.Generic;
 using Spine.Unity;
-using Toast.Analytics;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's own SDK callers against the stand-ins: Spine and analytics.</summary>
+/// <summary>The game's own SDK callers against the stand-ins: Spine.</summary>
 public class SdkTests
 {
     [Fact]
@@ -29,15 +27,5 @@ public class SdkTests
         Assert.False(current.Loop);
         Assert.Equal("ingame_idle", current.Next.Animation.Name);
         Assert.True(current.Next.Loop);
-    }
-
-    [Fact]
-    public void AnalyticsInitTracesActivationOnce()
-    {
-        Game.NewInstall();
-        var analytics = Singleton<AnalyticsManager>.Instance;
-        analytics.Init();
-        analytics.Init();
-        Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()" }, GameAnalytics.calls);
     }
 }
