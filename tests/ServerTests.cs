@@ -132,14 +132,13 @@ public class ServerTests : IDisposable
         Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
         Assert.True(CatTable.catDatas[2].isOwne);
 
-        // The Facebook share's reward is granted on the return to the game and exported.
+        // The Facebook share's reward is granted on the return to the game and exported (a mail reward is not); the
+        // share's popup and gold are ExtrasTests'.
         Tap(Title + "FacebookButton");
         Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Host.Pause(true);
         Host.Pause(false);
         Settle();
-        Assert.NotNull(Host.Find("Canvas/FaceBookRewardPopup(Clone)"));
-        Assert.Equal(2500, TBVariable.hasGold);
 
         Boot(newServer: false);
         Assert.False(CatTable.catDatas[2].isOwne);
