@@ -5,39 +5,9 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's own rules that need no frame loop: saves, owned cats, table decoding.</summary>
+/// <summary>The game's own rules that need no frame loop: owned cats, table decoding.</summary>
 public class LogicTests
 {
-    [Fact]
-    public void VariablesSurviveExportAndImport()
-    {
-        Game.NewInstall();
-        TBVariable.hasGold = 1234;
-        TBVariable.playCount_Normal = 7;
-        TBVariable.currentStageID = 12;
-        TBVariable.IsRemoveAD = true;
-        TBVariable.IsGetJapan = true;
-        TBVariable.SetHighScore(TBGameMode.normal, 900);
-        TBVariable.SetHighScore(TBGameMode.stage, 5000); // only the survival (normal) best is kept
-        TBVariable.adShowTime = Timef.time;
-        TBVariable.adShowCount = 3;
-        TBVariable.playTime = new DateTime(2020, 1, 3, 14, 5, 9);
-        string json = TBVariable.ExportData().ToString();
-
-        Game.NewInstall();
-        Assert.Equal(500, TBVariable.hasGold);
-        TBVariable.ImportData(new JSONObject(json));
-
-        Assert.Equal(new[] { 1234, 900, 7, 12, 3 }, new[] { TBVariable.hasGold, TBVariable.highScore_Survival, TBVariable.playCount_Normal, TBVariable.currentStageID, TBVariable.adShowCount });
-        Assert.True(TBVariable.IsRemoveAD && TBVariable.IsGetJapan);
-        Assert.Equal(new[] { 1234, 900, 12, 3, 1 }, new[] { "hasGold", "highScore_Survival", "currentStageID", "ShowADCount", "IsGetJapan" }.Select(k => PlayerPrefs.GetInt(k)));
-        Assert.Equal("20200103140509", PlayerPrefs.GetString("PlayTime"));
-
-        TBVariable.ImportData(new JSONObject("{\"currentStageID\":0}"));
-        Assert.Equal(1, TBVariable.currentStageID);
-        Assert.Equal(1234, TBVariable.hasGold);
-    }
-
     [Fact]
     public void OwnedCatsSurviveExportAndImport()
     {

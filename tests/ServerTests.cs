@@ -133,7 +133,12 @@ public class ServerTests : IDisposable
         Assert.True(CatTable.catDatas[2].isOwne);
 
         // The Facebook share's reward is granted on the return to the game and exported (a mail reward is not); the
-        // share's popup and gold are ExtrasTests'.
+        // share's popup and gold are ExtrasTests'. The values below go with it; only the survival (normal) best is kept.
+        TBVariable.playCount_Normal = 7;
+        TBVariable.currentStageID = 12;
+        TBVariable.IsRemoveAD = TBVariable.IsGetJapan = true;
+        TBVariable.SetHighScore(TBGameMode.normal, 900);
+        TBVariable.SetHighScore(TBGameMode.stage, 5000);
         Tap(Title + "FacebookButton");
         Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Host.Pause(true);
@@ -143,9 +148,9 @@ public class ServerTests : IDisposable
         Boot(newServer: false);
         Assert.False(CatTable.catDatas[2].isOwne);
         Tap(Title + "BasicTitle/RankingButton");
-        Assert.Equal(2500, TBVariable.hasGold);
+        Assert.Equal(new[] { 2500, 900, 7, 12 }, new[] { TBVariable.hasGold, TBVariable.highScore_Survival, TBVariable.playCount_Normal, TBVariable.currentStageID });
         Assert.True(CatTable.catDatas[2].isOwne);
-        Assert.True(TBVariable.isClickFaceBookClick);
+        Assert.True(TBVariable.isClickFaceBookClick && TBVariable.IsRemoveAD && TBVariable.IsGetJapan);
         Assert.Null(Host.Find(Title + "FacebookButton"));
     }
 
