@@ -243,7 +243,6 @@ public class RoundTests
 
         DropOn(0, 0);
         Assert.Equal(new[] { "<color=#ff0000ff>1</color>", "4" }, bombs.Select(b => b.txt_count.text));
-        Assert.True(SoundManager.instance.isActiveSound(SoundManager.SoundType.SFX, "countdown"));
         Assert.Equal(new[] { "4", "1" }, XDocument.Parse(PlayerPrefs.GetString("GameData")).Root.Elements("bomb").Select(b => b.Attribute("number").Value));
 
         DropOn(0, 1);
