@@ -78,18 +78,6 @@ public class ManagerTests
     public void TweensReachTheirTargetAndSendTheirValueByName()
     {
         Managers();
-        var tutorial = Inactive<TutorialPopup>("Tutorial");
-        var page0 = new GameObject("Page0");
-        var page1 = new GameObject("Page1");
-        page1.transform.localPosition = new Vector3(1000, 50, 0);
-        tutorial.tutorial = new[] { page0, page1 };
-        tutorial.gameObject.SetActive(true);
-
-        tutorial.OnClickTutorial();
-        Host.Run(0.7f);
-        Assert.Equal(new Vector3(1000, 0, 0), page0.transform.localPosition);
-        Assert.Equal(new Vector3(0, 50, 0), page1.transform.localPosition);
-
         var group = new GameObject("Group").AddComponent<TBBlockGroup>();
         group.AlphaAnimateHide();
         Host.Run(0.45f, 0.01f);

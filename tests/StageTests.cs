@@ -161,6 +161,7 @@ public class StageTests
         for (int page = 1; page <= 3; page++)
         {
             Assert.Equal(0f, Host.Find("Canvas/TutorialPopup_3(Clone)/Page" + page).transform.localPosition.x);
+            if (page > 1) Assert.Equal(1000f, Host.Find("Canvas/TutorialPopup_3(Clone)/Page" + (page - 1)).transform.localPosition.x);
             float timer = TBGamePlay.instance.TimerValue;
             Host.Run(1f);
             Assert.Equal(timer, TBGamePlay.instance.TimerValue);
