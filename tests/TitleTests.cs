@@ -47,10 +47,20 @@ public class TitleTests
         Assert.Equal(string.Format(ScriptLocalization.Get("Cat_lock_1"), 5, 0), Text(Shop + "Lock/LockText"));
         Assert.Equal("1000", Text(Shop + "BuyButton/GoldPrice/PriceText"));
 
-        TBVariable.playCount_Normal = 5;
-        TBVariable.hasGold = 1500;
+        // Cat 2 opens at a survival best of 3000, cat 1 at 5 plays of either mode; buying waits for the gold too.
+        TBVariable.hasGold = 5000;
+        TBVariable.highScore_Survival = 2999;
+        Tap(Shop + "Content/Cat2");
+        Assert.NotNull(Host.Find(Shop + "Lock"));
+        Assert.False(Host.Find(Shop + "BuyButton").GetComponent<Button>().interactable);
+        TBVariable.hasGold = 999;
+        TBVariable.playCount_Normal = 3;
+        TBVariable.playCount_Stage = 2;
         Tap(Shop + "Content/Cat1");
         Assert.Null(Host.Find(Shop + "Lock"));
+        Assert.False(Host.Find(Shop + "BuyButton").GetComponent<Button>().interactable);
+        TBVariable.hasGold = 1500;
+        Tap(Shop + "Content/Cat1");
         Tap(Shop + "BuyButton");
         Assert.Equal(500, TBVariable.hasGold);
         Assert.True(CatTable.catDatas[1].isOwne);
@@ -75,28 +85,6 @@ public class TitleTests
         Tap(Title + "ShopTitle/BackButton");
         Host.Run(0.6f);
         Assert.Equal(new Vector3(0, -1000, 0), Host.Find(Title + "ShopBody").transform.localPosition);
-    }
-
-    [Fact]
-    public void ACatIsBoughtOnlyUnlockedAndAffordable()
-    {
-        Game.Start(true);
-        Tap(Title + "CatShopButton");
-        // Cat 2 asks for a survival best of 3000; cat 1 for 5 plays of either mode, and 1000 gold.
-        TBVariable.hasGold = 5000;
-        TBVariable.highScore_Survival = 2999;
-        Tap(Shop + "Content/Cat2");
-        Assert.NotNull(Host.Find(Shop + "Lock"));
-        Assert.False(Host.Find(Shop + "BuyButton").GetComponent<Button>().interactable);
-
-        TBVariable.playCount_Normal = 3;
-        TBVariable.playCount_Stage = 2;
-        TBVariable.hasGold = 999;
-        Tap(Shop + "Content/Cat1");
-        Assert.Null(Host.Find(Shop + "Lock"));
-        Tap(Shop + "BuyButton");
-        Assert.False(CatTable.catDatas[1].isOwne);
-        Assert.Equal(999, TBVariable.hasGold);
     }
 
     /// <summary>A new install with a survival round left unfinished: its score, the pieces to come (block pool
