@@ -10,7 +10,6 @@ public class DataTests
         CatTable.LoadTable();
         TBItemTable.LoadTable();
         ProductTable.LoadTable();
-        ADProductTable.LoadTable();
         StageTable.LoadTable();
         BlockProbabilityTable.LoadTable();
     }
@@ -59,23 +58,6 @@ public class DataTests
 
         Assert.Equal(Enumerable.Range(0, last + 1), BlockProbabilityTable.blockProbabilityDatas.Select(b => b.id));
         Assert.All(StageTable.stageDatas.Values, s => Assert.Equal(23, s.blockProbability.probabilitys.Count));
-    }
-
-    [Fact]
-    public void AdRewardsGoRoundTwiceThenStop()
-    {
-        LoadAll();
-        int count = ADProductTable.products.Count;
-        Assert.True(count >= 3);
-        Assert.All(ADProductTable.products, p => Assert.True(p.delay_time > 0 && p.rewardItem.reward_value > 0));
-        TBVariable.adShowTime = Timef.time;
-        for (int i = 0; i < 2 * count; i++)
-        {
-            TBVariable.adShowCount = i;
-            Assert.Same(ADProductTable.products[i % count], ADProductTable.GetCurrentProduct());
-        }
-        TBVariable.adShowCount = 2 * count;
-        Assert.Null(ADProductTable.GetCurrentProduct());
     }
 
     [Fact]

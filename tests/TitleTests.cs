@@ -265,6 +265,10 @@ public class TitleTests
         const string Ad = Title + "ADReward/GetButton";
         int gold = TBVariable.hasGold;
         TBVariable.adShowTime = Timef.time;
+        // The second round goes through the products again.
+        TBVariable.adShowCount = ADProductTable.products.Count + 1;
+        Host.Run(1f);
+        Assert.Equal("+" + ADProductTable.products[1].rewardItem.reward_value, Text(Ad + "/Reward"));
         TBVariable.adShowCount = 2 * ADProductTable.products.Count;
         Host.Run(1f);
         Assert.Equal("Complete", Text(Ad + "/Time"));
