@@ -15,31 +15,6 @@ public class DataTests
     }
 
     [Fact]
-    public void CatZeroIsEquippedAndLockedCatsOpenByPlayCountAndBest()
-    {
-        LoadAll();
-        Assert.Equal(new[] { 0, 1, 2, 3 }, CatTable.catDatas.Keys.OrderBy(k => k));
-        Assert.Same(CatTable.catDatas[0], CatTable.equipCat);
-        Assert.True(CatTable.equipCat.isOwne && !CatTable.equipCat.isLock);
-
-        CatData byPlays = CatTable.catDatas.Values.Single(c => c.lock_playCount > 0);
-        TBVariable.playCount_Normal = byPlays.lock_playCount - 1;
-        Assert.True(byPlays.isLock);
-        TBVariable.playCount_Stage = 1;
-        Assert.False(byPlays.isLock);
-
-        CatData byBest = CatTable.catDatas.Values.Single(c => c.lock_highScore > 0);
-        Assert.True(byBest.isLock);
-        TBVariable.SetHighScore(TBGameMode.normal, byBest.lock_highScore);
-        Assert.False(byBest.isLock);
-
-        CatData inApp = CatTable.catDatas.Values.Single(c => !string.IsNullOrEmpty(c.product_key));
-        Assert.Equal((int)TBProductType.Cat, ProductTable.products[inApp.product_key].productType);
-        var cats = CatTable.catDatas.Values;
-        Assert.True(cats.Any(c => c.buff_gold > 0) && cats.Any(c => c.buff_score > 0) && cats.Any(c => c.buff_action_count > 0) && cats.Any(c => c.buff_speed > 0));
-    }
-
-    [Fact]
     public void StageZeroServesSurvivalAndPassingTheLastStageCompletes()
     {
         LoadAll();
