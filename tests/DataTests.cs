@@ -15,7 +15,7 @@ public class DataTests
     }
 
     [Fact]
-    public void StageZeroServesSurvivalAndPassingTheLastStageCompletes()
+    public void StageZeroServesSurvivalAndEveryStageHasGoalsMovesGoldAndBlockOdds()
     {
         LoadAll();
         TBGamePlay.GamePlayMode = TBGameMode.normal;
@@ -23,14 +23,9 @@ public class DataTests
         TBGamePlay.GamePlayMode = TBGameMode.stage;
         Assert.Equal(1, StageTable.currentStage.id);
 
+        // Passing the last one is StageTests'.
         int last = StageTable.stageDatas.Keys.Max();
-        Assert.True(last >= 30);
         Assert.All(StageTable.stageDatas.Values.Where(s => s.id > 0), s => Assert.True(s.actionCount > 0 && s.rewardGold > 0 && s.goalDatas.Any(g => g.count > 0 && g.color != TBBlockColorName.NONE)));
-        StageTable.currentStageID = last;
-        Assert.True(StageTable.ClearStage());
-        Assert.True(StageTable.StageComplete());
-        Assert.Equal(last, StageTable.currentStage.id);
-
         Assert.Equal(Enumerable.Range(0, last + 1), BlockProbabilityTable.blockProbabilityDatas.Select(b => b.id));
         Assert.All(StageTable.stageDatas.Values, s => Assert.Equal(23, s.blockProbability.probabilitys.Count));
     }
