@@ -20,8 +20,6 @@ public class ExtrasTests
     const string Ok = "Canvas/OkPopup(Clone)/";
     const float Frame = 1f / 30f;
 
-    static string Text(string path) { return Host.Find(path).GetComponent<Text>().text; }
-
     /// <summary>Taps, then runs frames past the tap's throttle and the popups' tweens until every request is answered.</summary>
     static void Tap(string path)
     {
@@ -56,7 +54,7 @@ public class ExtrasTests
         Game.Start(consented: true);
         Application.systemLanguage = SystemLanguage.Japanese;
         Tap(Title + "BasicTitle/RankingButton");
-        Assert.Equal(ScriptLocalization.Get("Japan_Need"), Text(Ok + "Desc"));
+        Assert.Equal(ScriptLocalization.Get("Japan_Need"), Game.Text(Ok + "Desc"));
         Assert.Equal(20500, TBVariable.hasGold);
         Tap(Ok + "OkButton");
 
@@ -141,7 +139,7 @@ public class ExtrasTests
             Assert.True(Host.Find(Sample + "ShowButton").GetComponent<Button>().interactable);
             Assert.True(Host.Tap(Sample + "ShowButton"));
         });
-        Assert.Equal("잘했어요! 이것저것 줄거에요", Text(Sample + "Result"));
+        Assert.Equal("잘했어요! 이것저것 줄거에요", Game.Text(Sample + "Result"));
         Assert.False(Host.Find(Sample + "ShowButton").GetComponent<Button>().interactable);
         Assert.Contains("RewardWallOnVideoAdClosed:Virtual Item", log);
     }

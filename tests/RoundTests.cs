@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Items in a round (J6), resuming a round left by quitting (J2) and the bomb round (J24), through the boot scene.
@@ -75,8 +74,6 @@ public class RoundTests
         return TBBlockManager.instance.BlockList.Where(b => b.blockStatus == TBBlockStatus.Select).Select(b => b.name).OrderBy(s => s).ToArray();
     }
 
-    static string Text(string path) { return Host.Find(path).GetComponent<Text>().text; }
-
     static string Prices()
     {
         return string.Join(" ", TBGamePlay.instance.itemButtons.Where(b => b.gameObject.activeSelf)
@@ -95,7 +92,7 @@ public class RoundTests
         Fill(TBBlockColorName.RED, 22, 66);
 
         TapItem("EraserColButton");
-        Assert.Equal("Tap a block to clear its column.", Text(Play + "HintHolder/ItemHint/Text"));
+        Assert.Equal("Tap a block to clear its column.", Game.Text(Play + "HintHolder/ItemHint/Text"));
         Assert.NotNull(Host.Find(Items + "EraserColButton/Select"));
         TapItem("EraserColButton");
         Assert.Equal(TBGameStatus.Idle, TBGamePlay.instance.gameStatus);
@@ -216,8 +213,8 @@ public class RoundTests
         Assert.Equal(TBGameMode.stage, TBGamePlay.GamePlayMode);
         Assert.Equal(board, Filled());
         Assert.Equal(left, new object[] { round.Score, round.Combo, round.TotalMove, round.remainMoveCount, round.remainBlockCount[0], tray.dropBlock.name, tray.nextBlock.name, tray.blockDropTime });
-        Assert.Equal("15", Text(Play + "StageHolder/StagePanel/Moves"));
-        Assert.Equal("2", Text(Play + "StageHolder/StagePanel/Goal0/Count"));
+        Assert.Equal("15", Game.Text(Play + "StageHolder/StagePanel/Moves"));
+        Assert.Equal("2", Game.Text(Play + "StageHolder/StagePanel/Goal0/Count"));
         Assert.InRange(tray.slowTimer, 24f, 27f);
         Assert.NotNull(Host.Find(Play + "Tray/Slow"));
     }
@@ -248,7 +245,7 @@ public class RoundTests
         DropOn(0, 1);
         Assert.Equal(TBGameStatus.GameOver, TBGamePlay.instance.gameStatus);
         Host.Run(1.5f);
-        Assert.Equal("Boom!", Text("Canvas/GameOver(Clone)/Reason/Text"));
+        Assert.Equal("Boom!", Game.Text("Canvas/GameOver(Clone)/Reason/Text"));
     }
 
     [Fact]

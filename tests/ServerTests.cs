@@ -52,23 +52,18 @@ public class ServerTests : IDisposable
         }
     }
 
-    static string Text(string path)
-    {
-        return Host.Find(path).GetComponent<Text>().text;
-    }
-
     [Fact]
     public void MailAsksForSignInThenComesFromTheServerAndEachRewardIsGrantedOnce()
     {
         Boot();
         Tap(Title + "BasicTitle/MailButton");
-        Assert.Equal(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), Text("Canvas/YesNoPopup(Clone)/Desc"));
+        Assert.Equal(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), Game.Text("Canvas/YesNoPopup(Clone)/Desc"));
         Assert.Null(Host.Find(Title + "BasicTitle/MailButton/Badge"));
 
         Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.NotNull(Host.Find(Title + "BasicTitle/MailButton/Badge"));
         Tap(Title + "BasicTitle/MailButton");
-        Assert.Equal("Welcome! Here is 1000 gold.", Text(Mail + "/Message"));
+        Assert.Equal("Welcome! Here is 1000 gold.", Game.Text(Mail + "/Message"));
 
         TBMessage welcome = RalvarenWebRequest.messageList[0];
         Tap(Mail + "/AcceptButton");
@@ -102,11 +97,11 @@ public class ServerTests : IDisposable
         Tap("Canvas/SettingPopup(Clone)/Panel/CouponButton");
         Assert.True(Host.Type(Coupon + "Input", "GOLD1000"));
         Tap(Coupon + "OkButton");
-        Assert.Equal(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), Text("Canvas/YesNoPopup(Clone)/Desc"));
+        Assert.Equal(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), Game.Text("Canvas/YesNoPopup(Clone)/Desc"));
         Tap("Canvas/YesNoPopup(Clone)/OkButton");
 
         Tap(Coupon + "OkButton");
-        Assert.Equal("Coupon accepted!\nGold: 1000", Text(Ok + "Desc"));
+        Assert.Equal("Coupon accepted!\nGold: 1000", Game.Text(Ok + "Desc"));
         Assert.Equal(1500, TBVariable.hasGold);
         Assert.Equal("", Host.Find(Coupon + "Input").GetComponent<InputField>().text);
         Tap(Ok + "OkButton");
@@ -115,7 +110,7 @@ public class ServerTests : IDisposable
         {
             Host.Type(Coupon + "Input", code);
             Tap(Coupon + "OkButton");
-            Assert.Equal(I2.Loc.ScriptLocalization.Get(code == "NOPE" ? "Coupon_Input_1" : "Coupon_Input_2"), Text(Ok + "Desc"));
+            Assert.Equal(I2.Loc.ScriptLocalization.Get(code == "NOPE" ? "Coupon_Input_1" : "Coupon_Input_2"), Game.Text(Ok + "Desc"));
             Assert.Equal(code, Host.Find(Coupon + "Input").GetComponent<InputField>().text);
             Tap(Ok + "OkButton");
         }
@@ -160,7 +155,7 @@ public class ServerTests : IDisposable
         Boot(13);
         Assert.Null(Host.Find(Ok + "Desc"));
         Tap(Title + "BasicTitle/RankingButton");
-        Assert.Equal(I2.Loc.ScriptLocalization.Get("HotTime_Need"), Text(Ok + "Desc"));
+        Assert.Equal(I2.Loc.ScriptLocalization.Get("HotTime_Need"), Game.Text(Ok + "Desc"));
         Assert.Equal(1000, TBVariable.hasGold);
         Tap(Ok + "OkButton");
 

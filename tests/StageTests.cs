@@ -42,8 +42,6 @@ public class StageTests
         Host.Run(1f);
     }
 
-    static string Text(string path) { return Host.Find(path).GetComponent<Text>().text; }
-
     [Fact]
     public void AStageShowsItsGoalsClearedColoursCountDownAndAClearPaysWithTheCatBuffThenNextPlaysTheNextStage()
     {
@@ -52,27 +50,27 @@ public class StageTests
         CatTable.AddOwneCat(CatTable.catDatas[3]);
         CatTable.EquipCat(CatTable.catDatas[3]);
         PlayStage();
-        Assert.Equal(new[] { "2", "23", "5" }, new[] { Text(Panel + "Level"), Text(Panel + "Moves"), Text(Panel + "Goal0/Count") });
+        Assert.Equal(new[] { "2", "23", "5" }, new[] { Game.Text(Panel + "Level"), Game.Text(Panel + "Moves"), Game.Text(Panel + "Goal0/Count") });
         Assert.Equal("block_yellow", Host.Find(Panel + "Goal0").GetComponent<Image>().sprite.name);
         Assert.Null(Host.Find(Panel + "Goal1"));
 
         // Row 7: three yellow and four blue blocks, then the red single; only yellow is a goal.
         Fill(7, TBBlockColorName.YELLOW, TBBlockColorName.YELLOW, TBBlockColorName.YELLOW, TBBlockColorName.BLUE, TBBlockColorName.BLUE, TBBlockColorName.BLUE, TBBlockColorName.BLUE);
         DropOn(7, 0);
-        Assert.Equal(new[] { "22", "2" }, new[] { Text(Panel + "Moves"), Text(Panel + "Goal0/Count") });
+        Assert.Equal(new[] { "22", "2" }, new[] { Game.Text(Panel + "Moves"), Game.Text(Panel + "Goal0/Count") });
         Assert.Null(Host.Find("Canvas/StageClear(Clone)"));
 
         Fill(7, TBBlockColorName.YELLOW);
         DropOn(7, 0);
-        Assert.Equal("2", Text("Canvas/StageClear(Clone)/Stage"));
-        Assert.Equal("70", Text("Canvas/StageClear(Clone)/RewardGold"));
+        Assert.Equal("2", Game.Text("Canvas/StageClear(Clone)/Stage"));
+        Assert.Equal("70", Game.Text("Canvas/StageClear(Clone)/RewardGold"));
         Assert.Equal(500 + 73, TBVariable.hasGold);
         Assert.Equal(3, TBVariable.currentStageID);
 
         Assert.True(Host.Tap("Canvas/StageClear(Clone)/NextButton"));
         Host.Run(2f);
         Assert.Null(Host.Find("Canvas/StageClear(Clone)"));
-        Assert.Equal(new[] { "3", "24", "5" }, new[] { Text(Panel + "Level"), Text(Panel + "Moves"), Text(Panel + "Goal0/Count") });
+        Assert.Equal(new[] { "3", "24", "5" }, new[] { Game.Text(Panel + "Level"), Game.Text(Panel + "Moves"), Game.Text(Panel + "Goal0/Count") });
         Assert.Equal("block_green", Host.Find(Panel + "Goal0").GetComponent<Image>().sprite.name);
     }
 
@@ -86,19 +84,19 @@ public class StageTests
         Assert.True(Host.Tap("Canvas/TutorialPopup_2(Clone)/Page2/GoToStageButton"));
         Host.Run(2f);
         Assert.Null(Host.Find("Canvas/TutorialPopup_2(Clone)"));
-        Assert.Equal(new[] { "1", "20", "4" }, new[] { Text(Panel + "Level"), Text(Panel + "Moves"), Text(Panel + "Goal0/Count") });
+        Assert.Equal(new[] { "1", "20", "4" }, new[] { Game.Text(Panel + "Level"), Game.Text(Panel + "Moves"), Game.Text(Panel + "Goal0/Count") });
         // Stage 1 allows 20 moves; 20 singles that fill no line.
         for (int i = 0; i < 20; i++)
         {
             Assert.Null(Host.Find("Canvas/StageFail(Clone)"));
             DropOn(i / 4, i % 4);
         }
-        Assert.Equal("Out of moves!", Text("Canvas/StageFail(Clone)/Reason"));
+        Assert.Equal("Out of moves!", Game.Text("Canvas/StageFail(Clone)/Reason"));
         Assert.Equal(1, TBVariable.currentStageID);
 
         Assert.True(Host.Tap("Canvas/StageFail(Clone)/RetryButton"));
         Host.Run(2f);
-        Assert.Equal(new[] { "1", "20", "4" }, new[] { Text(Panel + "Level"), Text(Panel + "Moves"), Text(Panel + "Goal0/Count") });
+        Assert.Equal(new[] { "1", "20", "4" }, new[] { Game.Text(Panel + "Level"), Game.Text(Panel + "Moves"), Game.Text(Panel + "Goal0/Count") });
         Assert.DoesNotContain(TBBlockManager.instance.BlockList, b => b.isFilled);
     }
 
@@ -109,17 +107,17 @@ public class StageTests
         TBVariable.IsReviewWrite = 1;
         PlayStage();
         Assert.Equal(new[] { "block_green", "block_mint", "block_blue" }, new[] { 0, 1, 2 }.Select(i => Host.Find(Panel + "Goal" + i).GetComponent<Image>().sprite.name));
-        Assert.Equal(new[] { "19", "19", "19" }, new[] { 0, 1, 2 }.Select(i => Text(Panel + "Goal" + i + "/Count")));
+        Assert.Equal(new[] { "19", "19", "19" }, new[] { 0, 1, 2 }.Select(i => Game.Text(Panel + "Goal" + i + "/Count")));
         // Stage 30: 19 each of green, mint and blue; the whole board is cleared (21 of each).
         Fill(0, TBBlockColorName.GREEN, TBBlockColorName.MINT, TBBlockColorName.BLUE);
         DropOn(7, 0);
-        Assert.Equal("30", Text("Canvas/StageClear(Clone)/Stage"));
+        Assert.Equal("30", Game.Text("Canvas/StageClear(Clone)/Stage"));
         Assert.Equal(500 + 350, TBVariable.hasGold);
 
         Assert.True(Host.Tap("Canvas/StageClear(Clone)/NextButton"));
         Host.Run(1f);
         Assert.Null(TBGamePlay.instance);
-        Assert.Equal("All stages clear!", Text("Canvas/Title(Clone)/StageButton/StageText"));
+        Assert.Equal("All stages clear!", Game.Text("Canvas/Title(Clone)/StageButton/StageText"));
         Assert.True(Host.Tap("Canvas/Title(Clone)/StageButton"));
         Host.Run(1f);
         Assert.Null(TBGamePlay.instance);
@@ -194,7 +192,7 @@ public class StageTests
     {
         Boot(5);
         PlayStage();
-        Assert.Equal("Do you enjoy the game? Please leave a review!", Text("Canvas/YesNoPopup(Clone)/Desc"));
+        Assert.Equal("Do you enjoy the game? Please leave a review!", Game.Text("Canvas/YesNoPopup(Clone)/Desc"));
         Assert.True(Host.Tap("Canvas/YesNoPopup(Clone)/OkButton"));
         Assert.Equal(new[] { TBVariable.PlayStoreURL }, Application.openedURLs);
 

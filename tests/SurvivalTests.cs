@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The survival round (J3) and its end (J4), played through the boot scene as a player does: taps, drags and time.
@@ -64,11 +63,6 @@ public class SurvivalTests
             .Where(s => !s.EndsWith(":NONE")).OrderBy(s => s).ToArray();
     }
 
-    static string Text(string path)
-    {
-        return Host.Find(path).GetComponent<Text>().text;
-    }
-
     [Fact]
     public void PlayShowsTheHelpThenADragFillsExactlyTheShapesCellsAndSavesTheBoard()
     {
@@ -104,11 +98,11 @@ public class SurvivalTests
         // Two lines at combo 3: ceil(30 * 2 * (1.1 + 0.02)) = 68 a cell, the 16 cells of both lines (the crossing twice).
         Assert.Empty(Filled());
         Assert.Equal(3, TBGamePlay.instance.Combo);
-        Assert.Equal("3", Text(Play + "ComboMessage/Number"));
-        Assert.Equal("<color=#00ff1c>+2 sec</color>", Text(Play + "Top/Timer/IncreaseTime"));
+        Assert.Equal("3", Game.Text(Play + "ComboMessage/Number"));
+        Assert.Equal("<color=#00ff1c>+2 sec</color>", Game.Text(Play + "Top/Timer/IncreaseTime"));
         Assert.InRange(TBGamePlay.instance.TimerValue - before, 2f - 0.6f, 2f - 0.4f);
         Host.Run(1f);
-        Assert.Equal("1188", Text(Play + "Top/Score"));
+        Assert.Equal("1188", Game.Text(Play + "Top/Score"));
         Assert.Empty(SavedFilled());
         Assert.Equal(1188, TBGameDataManager.instance.currentScore);
     }
@@ -127,7 +121,7 @@ public class SurvivalTests
         Host.Run(1.2f);
         Assert.Single(Filled());
         Assert.Equal(Filled(), SavedFilled().Select(s => s.Split(':')[0]));
-        Assert.Equal("<color=#ff001c>-5 sec</color>", Text(Play + "Top/Timer/IncreaseTime"));
+        Assert.Equal("<color=#ff001c>-5 sec</color>", Game.Text(Play + "Top/Timer/IncreaseTime"));
         Assert.InRange(before - TBGamePlay.instance.TimerValue, 6.1f, 6.3f);
         Assert.NotSame(piece, TBBlockTrayManager.instance.dropBlock);
         Assert.NotNull(TBBlockTrayManager.instance.dropBlock);
@@ -149,9 +143,9 @@ public class SurvivalTests
         Host.Run(6f);
 
         // Gold: floor(1234 * 0.02) with the starting cat's 0% buff; the best rises from 1000 to 1234 and is saved.
-        Assert.Equal("1234", Text("Canvas/GameOver(Clone)/Score/Value"));
-        Assert.Equal("24", Text("Canvas/GameOver(Clone)/Gold/Value"));
-        Assert.Equal("1234", Text("Canvas/GameOver(Clone)/Best/Value"));
+        Assert.Equal("1234", Game.Text("Canvas/GameOver(Clone)/Score/Value"));
+        Assert.Equal("24", Game.Text("Canvas/GameOver(Clone)/Gold/Value"));
+        Assert.Equal("1234", Game.Text("Canvas/GameOver(Clone)/Best/Value"));
         Assert.Equal(524, PlayerPrefs.GetInt("hasGold"));
         Assert.Equal(1234, PlayerPrefs.GetInt("highScore_Survival"));
 
@@ -166,8 +160,8 @@ public class SurvivalTests
         }
         Assert.Empty(Filled());
         Assert.Equal(TBGameStatus.Idle, TBGamePlay.instance.gameStatus);
-        Assert.Equal("0", Text(Play + "Top/Score"));
-        Assert.Equal("Best 1234", Text(Play + "Top/Best"));
+        Assert.Equal("0", Game.Text(Play + "Top/Score"));
+        Assert.Equal("Best 1234", Game.Text(Play + "Top/Best"));
         Assert.InRange(TBGamePlay.instance.TimerValue, 119f, 120f);
     }
 

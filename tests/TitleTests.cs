@@ -18,8 +18,6 @@ public class TitleTests
     const string Title = "Canvas/Title(Clone)/";
     const string Shop = Title + "ShopBody/";
 
-    static string Text(string path) { return Host.Find(path).GetComponent<Text>().text; }
-
     /// <summary>Taps, then runs frames until the tap's throttle and the popups' open tween have passed and every
     /// request has been answered.</summary>
     static void Tap(string path)
@@ -42,10 +40,10 @@ public class TitleTests
         Assert.Equal(new Vector3(0, -290, 0), Host.Find(Title + "ShopBody").transform.localPosition);
         Assert.Equal(new Vector3(870, -100, 0), Host.Find(Title + "CatShopButton").transform.localPosition);
         Tap(Shop + "Content/Cat1");
-        Assert.Equal("Goldie", Text(Shop + "Name"));
-        Assert.Equal(string.Format(ScriptLocalization.Get("Cat_buff_1"), 10, 0, 0, 0), Text(Shop + "Skill"));
-        Assert.Equal(string.Format(ScriptLocalization.Get("Cat_lock_1"), 5, 0), Text(Shop + "Lock/LockText"));
-        Assert.Equal("1000", Text(Shop + "BuyButton/GoldPrice/PriceText"));
+        Assert.Equal("Goldie", Game.Text(Shop + "Name"));
+        Assert.Equal(string.Format(ScriptLocalization.Get("Cat_buff_1"), 10, 0, 0, 0), Game.Text(Shop + "Skill"));
+        Assert.Equal(string.Format(ScriptLocalization.Get("Cat_lock_1"), 5, 0), Game.Text(Shop + "Lock/LockText"));
+        Assert.Equal("1000", Game.Text(Shop + "BuyButton/GoldPrice/PriceText"));
 
         // Cat 2 opens at a survival best of 3000, cat 1 at 5 plays of either mode; buying waits for the gold too.
         TBVariable.hasGold = 5000;
@@ -64,7 +62,7 @@ public class TitleTests
         Tap(Shop + "BuyButton");
         Assert.Equal(500, TBVariable.hasGold);
         Assert.True(CatTable.catDatas[1].isOwne);
-        Assert.Equal(ScriptLocalization.Get("Buy_Success"), Text("Canvas/OkPopup(Clone)/Desc"));
+        Assert.Equal(ScriptLocalization.Get("Buy_Success"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
         Tap("Canvas/OkPopup(Clone)/OkButton");
         Assert.Null(Host.Find(Shop + "BuyButton"));
         Tap(Shop + "EquipButton");
@@ -73,12 +71,12 @@ public class TitleTests
 
         // The in-app cat goes through billing: signed out the login prompt comes first, then the unpaid answer.
         Tap(Shop + "Content/Cat3");
-        Assert.Equal("USD 3.99", Text(Shop + "BuyButton/InappPrice/InappPriceText"));
+        Assert.Equal("USD 3.99", Game.Text(Shop + "BuyButton/InappPrice/InappPriceText"));
         Tap(Shop + "BuyButton");
         Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.True(UM_GameServiceManager.Instance.IsConnected);
         Tap(Shop + "BuyButton");
-        Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Text("Canvas/OkPopup(Clone)/Desc"));
+        Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
         Assert.False(CatTable.catDatas[3].isOwne);
 
         Tap("Canvas/OkPopup(Clone)/OkButton");
@@ -158,7 +156,7 @@ public class TitleTests
         TBVariable.IsRemoveAD = true;
         Tap(Row + "BuyButton");
         Assert.Null(Host.Find("Canvas/YesNoPopup(Clone)"));
-        Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Text("Canvas/OkPopup(Clone)/Desc"));
+        Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
         Tap("Canvas/OkPopup(Clone)/OkButton");
 
         // Signed out, buying asks to sign in first; then billing answers unpaid and nothing is granted.
@@ -168,7 +166,7 @@ public class TitleTests
         Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.True(UM_GameServiceManager.Instance.IsConnected);
         Tap(Row + "BuyButton");
-        Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Text("Canvas/OkPopup(Clone)/Desc"));
+        Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
         Assert.Equal(gold, TBVariable.hasGold);
         Tap("Canvas/OkPopup(Clone)/OkButton");
 
@@ -196,7 +194,7 @@ public class TitleTests
         for (int i = 0; Host.Find("Canvas/StorePopup(Clone)/Panel/Scroll/Content/Product" + i) != null; i++)
         {
             string row = "Canvas/StorePopup(Clone)/Panel/Scroll/Content/Product" + i + "/";
-            rows.Add(Text(row + "Name") + " " + Text(row + "BuyButton/Price"));
+            rows.Add(Game.Text(row + "Name") + " " + Game.Text(row + "BuyButton/Price"));
         }
         return rows.ToArray();
     }
@@ -218,7 +216,7 @@ public class TitleTests
         TBGameController.instance.SpawnUIScreen(TBWindowType.GameOver, true).GetComponent<GameOverPopup>().setScore(TBGameMode.normal, 1234, "");
         Host.Run(4f);
         Tap("Canvas/GameOver(Clone)/Buttons/HomeButton");
-        Assert.Equal(string.Format(ScriptLocalization.Get("Title_Rank_Message"), 1), Text(Title + "BasicTitle/Rank/RankText"));
+        Assert.Equal(string.Format(ScriptLocalization.Get("Title_Rank_Message"), 1), Game.Text(Title + "BasicTitle/Rank/RankText"));
     }
 
     [Fact]
@@ -227,13 +225,13 @@ public class TitleTests
         Game.Start(true);
         const string Ad = Title + "ADReward/";
         ADProduct next = ADProductTable.products[1];
-        Assert.Equal("+50", Text(Ad + "GetButton/Reward"));
-        Assert.Equal(ScriptLocalization.Get("Accept_Reward"), Text(Ad + "GetButton/Time"));
+        Assert.Equal("+50", Game.Text(Ad + "GetButton/Reward"));
+        Assert.Equal(ScriptLocalization.Get("Accept_Reward"), Game.Text(Ad + "GetButton/Time"));
         int gold = TBVariable.hasGold;
         Tap(Ad + "GetButton");
         Assert.Equal(gold + 50, TBVariable.hasGold);
-        Assert.Equal("+" + next.rewardItem.reward_value, Text(Ad + "GetButton/Reward"));
-        Assert.Contains(Text(Ad + "GetButton/Time"), new[] { Countdown(next.delay_time), Countdown(next.delay_time - 1) });
+        Assert.Equal("+" + next.rewardItem.reward_value, Game.Text(Ad + "GetButton/Reward"));
+        Assert.Contains(Game.Text(Ad + "GetButton/Time"), new[] { Countdown(next.delay_time), Countdown(next.delay_time - 1) });
 
         // The next one waits for its countdown.
         Tap(Ad + "GetButton");
@@ -268,15 +266,15 @@ public class TitleTests
         // The second round goes through the products again.
         TBVariable.adShowCount = ADProductTable.products.Count + 1;
         Host.Run(1f);
-        Assert.Equal("+" + ADProductTable.products[1].rewardItem.reward_value, Text(Ad + "/Reward"));
+        Assert.Equal("+" + ADProductTable.products[1].rewardItem.reward_value, Game.Text(Ad + "/Reward"));
         TBVariable.adShowCount = 2 * ADProductTable.products.Count;
         Host.Run(1f);
-        Assert.Equal("Complete", Text(Ad + "/Time"));
+        Assert.Equal("Complete", Game.Text(Ad + "/Time"));
 
         // The same day of another month is another day.
         TBVariable.adShowTime = Timef.time.AddMonths(-1);
         Host.Run(1f);
-        Assert.Equal(ScriptLocalization.Get("Accept_Reward"), Text(Ad + "/Time"));
+        Assert.Equal(ScriptLocalization.Get("Accept_Reward"), Game.Text(Ad + "/Time"));
         Tap(Ad);
         Assert.Equal(gold + 50, TBVariable.hasGold);
     }
