@@ -20,23 +20,6 @@ public class ExtrasTests
     const string Ok = "Canvas/OkPopup(Clone)/";
     const float Frame = 1f / 30f;
 
-    /// <summary>Taps, then runs frames past the tap's throttle and the popups' tweens until every request is answered.</summary>
-    static void Tap(string path)
-    {
-        Assert.True(Host.Tap(path), path);
-        Settle();
-    }
-
-    static void Settle()
-    {
-        for (int i = 0; i < 20 || Loading.Instance != null; i++)
-        {
-            Assert.True(i < 1000, "timed out");
-            Host.Step(Frame);
-            Thread.Sleep(5);
-        }
-    }
-
     /// <summary>What Debug.Log writes while the action runs.</summary>
     static string Log(Action action)
     {
@@ -53,25 +36,25 @@ public class ExtrasTests
     {
         Game.Start(consented: true);
         Application.systemLanguage = SystemLanguage.Japanese;
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.Equal(ScriptLocalization.Get("Japan_Need"), Game.Text(Ok + "Desc"));
         Assert.Equal(20500, TBVariable.hasGold);
-        Tap(Ok + "OkButton");
+        Game.Tap(Ok + "OkButton");
 
-        Tap(Title + "FacebookButton");
-        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Game.Tap(Title + "FacebookButton");
+        Game.Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.Equal(22500, TBVariable.hasGold);
         Assert.StartsWith("https://twitter.com/intent/tweet", Assert.Single(Application.openedURLs));
         Assert.Null(Host.Find("Canvas/FaceBookRewardPopup(Clone)"));
         Host.Pause(true);
         Host.Pause(false);
-        Settle();
+        Game.Settle();
         Assert.NotNull(Host.Find("Canvas/FaceBookRewardPopup(Clone)"));
         Assert.Null(Host.Find(Title + "FacebookButton"));
 
         Game.Restart();
         Application.systemLanguage = SystemLanguage.Japanese;
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.Null(Host.Find(Ok + "Desc"));
         Assert.Equal(22500, TBVariable.hasGold);
     }
@@ -80,10 +63,10 @@ public class ExtrasTests
     public void RateOpensThePlatformsStorePageAndMoreGamesItsPage()
     {
         Game.Start(consented: true);
-        Tap(Title + "RateButton");
-        Tap(Title + "MoreGamesButton");
+        Game.Tap(Title + "RateButton");
+        Game.Tap(Title + "MoreGamesButton");
         Application.platform = RuntimePlatform.IPhonePlayer;
-        Tap(Title + "RateButton");
+        Game.Tap(Title + "RateButton");
         Assert.Equal(new[] { TBVariable.PlayStoreURL, "http://games.example/games.html", TBVariable.AppStoreURL }, Application.openedURLs);
     }
 
@@ -94,13 +77,13 @@ public class ExtrasTests
         const string Panel = "Canvas/SettingPopup(Clone)/Panel/";
         foreach (string part in new[] { "Coupon", "Credit", "" })
         {
-            Tap(Title + "BasicTitle/SettingButton");
+            Game.Tap(Title + "BasicTitle/SettingButton");
             if (part != "")
             {
-                Tap(Panel + part + "Button");
+                Game.Tap(Panel + part + "Button");
                 Assert.NotNull(Host.Find(Panel + part + "Panel"));
             }
-            Tap(Panel + (part != "" ? part + "Panel/" : "") + "CloseButton");
+            Game.Tap(Panel + (part != "" ? part + "Panel/" : "") + "CloseButton");
             Assert.Null(Host.Find("Canvas/SettingPopup(Clone)"));
         }
     }
@@ -113,10 +96,10 @@ public class ExtrasTests
         Host.Pause(false);
         Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()", "traceDeactivation()", "traceActivation()" }, GameAnalytics.calls);
 
-        Tap(Title + "StageButton");
+        Game.Tap(Title + "StageButton");
         Assert.Equal(new[] { "destroyAllPopups()" }, IgaworksUnityPluginAOS.LiveOps.calls);
-        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
-        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Game.Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Game.Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
         // The stage's colour goals are met, so the next piece placed clears it.
         TBGamePlay.instance.remainBlockCount = new int[3];
         Host.Drag(300, 970, 320, 416);
@@ -174,10 +157,10 @@ public class ExtrasTests
         Host.Run(8.1f);
         Assert.Contains("Title(Clone)/Cat/Model [210,530 300x300] SkeletonGraphic(fat_00 title_action a=1)", Host.Dump());
 
-        Tap(Title + "StageButton");
+        Game.Tap(Title + "StageButton");
         Assert.Equal("sky_stage", Host.Find("Canvas/GamePlay(Clone)").GetComponent<Image>().sprite.name);
-        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
-        Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Game.Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
+        Game.Tap("Canvas/TutorialPopup_2(Clone)/NextButton");
         Assert.Contains("OnBeginDrag : ", Log(() => Host.Drag(300, 970, 320, 416)));
 
         TBGamePlay.GamePlayMode = TBGameMode.normal;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -31,61 +30,44 @@ public class ServerTests : IDisposable
             server = GameServer.Start(Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N") + ".json"), now.Date.AddHours(hour + 0.5) - now);
         }
         RalvarenWebRequest.url = server.Url;
-        Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox");
-        Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton");
-    }
-
-    /// <summary>Taps, then runs frames until the popups have opened and every request has been answered.</summary>
-    static void Tap(string path)
-    {
-        Assert.True(Host.Tap(path), path);
-        Settle();
-    }
-
-    static void Settle()
-    {
-        for (int i = 0; i < 15 || Loading.Instance != null; i++)
-        {
-            Assert.True(i < 1000, "timed out");
-            Host.Step(1f / 30f);
-            Thread.Sleep(5);
-        }
+        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox");
+        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton");
     }
 
     [Fact]
     public void MailAsksForSignInThenComesFromTheServerAndEachRewardIsGrantedOnce()
     {
         Boot();
-        Tap(Title + "BasicTitle/MailButton");
+        Game.Tap(Title + "BasicTitle/MailButton");
         Assert.Equal(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), Game.Text("Canvas/YesNoPopup(Clone)/Desc"));
         Assert.Null(Host.Find(Title + "BasicTitle/MailButton/Badge"));
 
-        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Game.Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.NotNull(Host.Find(Title + "BasicTitle/MailButton/Badge"));
-        Tap(Title + "BasicTitle/MailButton");
+        Game.Tap(Title + "BasicTitle/MailButton");
         Assert.Equal("Welcome! Here is 1000 gold.", Game.Text(Mail + "/Message"));
 
         TBMessage welcome = RalvarenWebRequest.messageList[0];
-        Tap(Mail + "/AcceptButton");
+        Game.Tap(Mail + "/AcceptButton");
         Assert.Equal(1500, TBVariable.hasGold);
         Assert.Equal(4, RalvarenWebRequest.messageList.Count);
 
         // Confirmed again, the server refuses it and the gold does not come twice.
         bool again = true;
         welcome.confirm(success => again = success);
-        Settle();
+        Game.Settle();
         Assert.False(again);
         Assert.Equal(1500, TBVariable.hasGold);
 
         for (int i = 0; i < 4; i++)
         {
-            Tap(Mail + "/AcceptButton");
+            Game.Tap(Mail + "/AcceptButton");
         }
         Assert.Equal(1500 + 300 + 3000, TBVariable.hasGold);
         Assert.True(CatTable.catDatas[2].isOwne && CatTable.catDatas[3].isOwne && TBVariable.IsRemoveAD);
         Assert.Null(Host.Find(Mail));
 
-        Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
+        Game.Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
         Assert.Null(Host.Find(Title + "BasicTitle/MailButton/Badge"));
     }
 
@@ -93,26 +75,26 @@ public class ServerTests : IDisposable
     public void ACouponAsksForSignInAndAGoodCodeIsRedeemedOnceWhileAWrongOneStaysToEdit()
     {
         Boot();
-        Tap(Title + "BasicTitle/SettingButton");
-        Tap("Canvas/SettingPopup(Clone)/Panel/CouponButton");
+        Game.Tap(Title + "BasicTitle/SettingButton");
+        Game.Tap("Canvas/SettingPopup(Clone)/Panel/CouponButton");
         Assert.True(Host.Type(Coupon + "Input", "GOLD1000"));
-        Tap(Coupon + "OkButton");
+        Game.Tap(Coupon + "OkButton");
         Assert.Equal(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), Game.Text("Canvas/YesNoPopup(Clone)/Desc"));
-        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Game.Tap("Canvas/YesNoPopup(Clone)/OkButton");
 
-        Tap(Coupon + "OkButton");
+        Game.Tap(Coupon + "OkButton");
         Assert.Equal("Coupon accepted!\nGold: 1000", Game.Text(Ok + "Desc"));
         Assert.Equal(1500, TBVariable.hasGold);
         Assert.Equal("", Host.Find(Coupon + "Input").GetComponent<InputField>().text);
-        Tap(Ok + "OkButton");
+        Game.Tap(Ok + "OkButton");
 
         foreach (string code in new[] { "GOLD1000", "NOPE" })
         {
             Host.Type(Coupon + "Input", code);
-            Tap(Coupon + "OkButton");
+            Game.Tap(Coupon + "OkButton");
             Assert.Equal(I2.Loc.ScriptLocalization.Get(code == "NOPE" ? "Coupon_Input_1" : "Coupon_Input_2"), Game.Text(Ok + "Desc"));
             Assert.Equal(code, Host.Find(Coupon + "Input").GetComponent<InputField>().text);
-            Tap(Ok + "OkButton");
+            Game.Tap(Ok + "OkButton");
         }
         Assert.Equal(1500, TBVariable.hasGold);
     }
@@ -121,10 +103,10 @@ public class ServerTests : IDisposable
     public void ARewardIsBackedUpAndSigningInOnANewInstallImportsIt()
     {
         Boot();
-        Tap(Title + "BasicTitle/RankingButton");
-        Tap(Title + "BasicTitle/MailButton");
-        Tap("Canvas/MessagePopup(Clone)/Panel/Scroll/Content/Message2/AcceptButton");
-        Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/MailButton");
+        Game.Tap("Canvas/MessagePopup(Clone)/Panel/Scroll/Content/Message2/AcceptButton");
+        Game.Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
         Assert.True(CatTable.catDatas[2].isOwne);
 
         // The Facebook share's reward is granted on the return to the game and exported (a mail reward is not); the
@@ -134,15 +116,15 @@ public class ServerTests : IDisposable
         TBVariable.IsRemoveAD = TBVariable.IsGetJapan = true;
         TBVariable.SetHighScore(TBGameMode.normal, 900);
         TBVariable.SetHighScore(TBGameMode.stage, 5000);
-        Tap(Title + "FacebookButton");
-        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Game.Tap(Title + "FacebookButton");
+        Game.Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Host.Pause(true);
         Host.Pause(false);
-        Settle();
+        Game.Settle();
 
         Boot(newServer: false);
         Assert.False(CatTable.catDatas[2].isOwne);
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.Equal(new[] { 2500, 900, 7, 12 }, new[] { TBVariable.hasGold, TBVariable.highScore_Survival, TBVariable.playCount_Normal, TBVariable.currentStageID });
         Assert.True(CatTable.catDatas[2].isOwne);
         Assert.True(TBVariable.isClickFaceBookClick && TBVariable.IsRemoveAD && TBVariable.IsGetJapan);
@@ -154,15 +136,15 @@ public class ServerTests : IDisposable
     {
         Boot(13);
         Assert.Null(Host.Find(Ok + "Desc"));
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.Equal(I2.Loc.ScriptLocalization.Get("HotTime_Need"), Game.Text(Ok + "Desc"));
         Assert.Equal(1000, TBVariable.hasGold);
-        Tap(Ok + "OkButton");
+        Game.Tap(Ok + "OkButton");
 
         // Past the one-minute pause between checks, the same window gives nothing again.
         Host.Find("Canvas/Title(Clone)").GetComponent<TBTitle>().hotTimeCheckTime = DateTime.MinValue;
-        Tap(Title + "BasicTitle/MailButton");
-        Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
+        Game.Tap(Title + "BasicTitle/MailButton");
+        Game.Tap("Canvas/MessagePopup(Clone)/Panel/CloseButton");
         Assert.Null(Host.Find(Ok + "Desc"));
         Assert.Equal(1000, TBVariable.hasGold);
     }
@@ -174,7 +156,7 @@ public class ServerTests : IDisposable
         Assert.Null(Host.Find("Loading(Clone)"));
         Assert.True(Host.Tap(Title + "BasicTitle/RankingButton"));
         Assert.NotNull(Host.Find("Loading(Clone)/Panel"));
-        Settle();
+        Game.Settle();
         Assert.Null(Host.Find("Loading(Clone)"));
     }
 
@@ -183,7 +165,7 @@ public class ServerTests : IDisposable
     {
         Boot();
         server.Stop();
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.Null(Host.Find(Ok + "Desc"));
 
         string results = "";
@@ -193,10 +175,10 @@ public class ServerTests : IDisposable
         RalvarenWebRequest.ConfirmCoupon("GOLD1000", (success, code, item) => results += success + " " + code + " " + (item == null) + ",");
         RalvarenWebRequest.ExportUserData("{}", (success, info) => results += success + ",");
         RalvarenWebRequest.ImportUserData((success, info, detail) => results += success + " " + detail.Length);
-        Settle();
+        Game.Settle();
         Assert.Equal("False 1970,False,False,False 0 True,False,False 0", results);
 
-        Tap(Title + "BasicTitle/MailButton");
+        Game.Tap(Title + "BasicTitle/MailButton");
         Assert.NotNull(Host.Find("Canvas/MessagePopup(Clone)"));
         Assert.Null(Host.Find(Mail));
     }

@@ -18,28 +18,15 @@ public class TitleTests
     const string Title = "Canvas/Title(Clone)/";
     const string Shop = Title + "ShopBody/";
 
-    /// <summary>Taps, then runs frames until the tap's throttle and the popups' open tween have passed and every
-    /// request has been answered.</summary>
-    static void Tap(string path)
-    {
-        Assert.True(Host.Tap(path), path);
-        for (int i = 0; i < 10 || Loading.Instance != null; i++)
-        {
-            Assert.True(i < 1000, "timed out");
-            Host.Step(1f / 30f);
-            Thread.Sleep(5);
-        }
-    }
-
     [Fact]
     public void TheCatShopShowsACatSellsItForGoldEquipsItAndSendsTheInAppCatToBilling()
     {
         Game.Start(true);
-        Tap(Title + "CatShopButton");
+        Game.Tap(Title + "CatShopButton");
         Host.Run(0.6f);
         Assert.Equal(new Vector3(0, -290, 0), Host.Find(Title + "ShopBody").transform.localPosition);
         Assert.Equal(new Vector3(870, -100, 0), Host.Find(Title + "CatShopButton").transform.localPosition);
-        Tap(Shop + "Content/Cat1");
+        Game.Tap(Shop + "Content/Cat1");
         Assert.Equal("Goldie", Game.Text(Shop + "Name"));
         Assert.Equal(string.Format(ScriptLocalization.Get("Cat_buff_1"), 10, 0, 0, 0), Game.Text(Shop + "Skill"));
         Assert.Equal(string.Format(ScriptLocalization.Get("Cat_lock_1"), 5, 0), Game.Text(Shop + "Lock/LockText"));
@@ -48,39 +35,39 @@ public class TitleTests
         // Cat 2 opens at a survival best of 3000, cat 1 at 5 plays of either mode; buying waits for the gold too.
         TBVariable.hasGold = 5000;
         TBVariable.highScore_Survival = 2999;
-        Tap(Shop + "Content/Cat2");
+        Game.Tap(Shop + "Content/Cat2");
         Assert.NotNull(Host.Find(Shop + "Lock"));
         Assert.False(Host.Find(Shop + "BuyButton").GetComponent<Button>().interactable);
         TBVariable.hasGold = 999;
         TBVariable.playCount_Normal = 3;
         TBVariable.playCount_Stage = 2;
-        Tap(Shop + "Content/Cat1");
+        Game.Tap(Shop + "Content/Cat1");
         Assert.Null(Host.Find(Shop + "Lock"));
         Assert.False(Host.Find(Shop + "BuyButton").GetComponent<Button>().interactable);
         TBVariable.hasGold = 1500;
-        Tap(Shop + "Content/Cat1");
-        Tap(Shop + "BuyButton");
+        Game.Tap(Shop + "Content/Cat1");
+        Game.Tap(Shop + "BuyButton");
         Assert.Equal(500, TBVariable.hasGold);
         Assert.True(CatTable.catDatas[1].isOwne);
         Assert.Equal(ScriptLocalization.Get("Buy_Success"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
-        Tap("Canvas/OkPopup(Clone)/OkButton");
+        Game.Tap("Canvas/OkPopup(Clone)/OkButton");
         Assert.Null(Host.Find(Shop + "BuyButton"));
-        Tap(Shop + "EquipButton");
+        Game.Tap(Shop + "EquipButton");
         Assert.Equal(1, CatTable.equipCatID);
         Assert.Contains("Title(Clone)/Cat/Model [", Host.Dump().Split('\n').Single(l => l.Contains("SkeletonGraphic(fat_01 title_idle a=1)")));
 
         // The in-app cat goes through billing: signed out the login prompt comes first, then the unpaid answer.
-        Tap(Shop + "Content/Cat3");
+        Game.Tap(Shop + "Content/Cat3");
         Assert.Equal("USD 3.99", Game.Text(Shop + "BuyButton/InappPrice/InappPriceText"));
-        Tap(Shop + "BuyButton");
-        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Game.Tap(Shop + "BuyButton");
+        Game.Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.True(UM_GameServiceManager.Instance.IsConnected);
-        Tap(Shop + "BuyButton");
+        Game.Tap(Shop + "BuyButton");
         Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
         Assert.False(CatTable.catDatas[3].isOwne);
 
-        Tap("Canvas/OkPopup(Clone)/OkButton");
-        Tap(Title + "ShopTitle/BackButton");
+        Game.Tap("Canvas/OkPopup(Clone)/OkButton");
+        Game.Tap(Title + "ShopTitle/BackButton");
         Host.Run(0.6f);
         Assert.Equal(new Vector3(0, -1000, 0), Host.Find(Title + "ShopBody").transform.localPosition);
     }
@@ -105,8 +92,8 @@ public class TitleTests
 
     static void Consent()
     {
-        Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox");
-        Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton");
+        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox");
+        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton");
     }
 
     [Fact]
@@ -142,49 +129,49 @@ public class TitleTests
     public void TheStoreListsTheUnpurchasedProductsAndBillingAnswersUnpaid()
     {
         Game.Start(true);
-        Tap(Title + "BasicTitle/StoreButton");
+        Game.Tap(Title + "BasicTitle/StoreButton");
         const string Store = "Canvas/StorePopup(Clone)/Panel/";
         const string Row = Store + "Scroll/Content/Product0/";
         Assert.Equal(new[] { "Gold 1,000 USD 0.99", "Gold 5,000 USD 1.99", "Gold 12,000 USD 2.99" }, Rows());
-        Tap(Store + "CatTab");
+        Game.Tap(Store + "CatTab");
         Assert.Equal(new[] { "Mochi USD 3.99" }, Rows());
-        Tap(Store + "SpecialTab");
+        Game.Tap(Store + "SpecialTab");
         Assert.Equal(new[] { "Remove ads USD 4.99" }, Rows());
 
         // Bought elsewhere while its row still shows (a mail gift): the fail popup at once, without billing and so
         // without the sign-in it asks for.
         TBVariable.IsRemoveAD = true;
-        Tap(Row + "BuyButton");
+        Game.Tap(Row + "BuyButton");
         Assert.Null(Host.Find("Canvas/YesNoPopup(Clone)"));
         Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
-        Tap("Canvas/OkPopup(Clone)/OkButton");
+        Game.Tap("Canvas/OkPopup(Clone)/OkButton");
 
         // Signed out, buying asks to sign in first; then billing answers unpaid and nothing is granted.
-        Tap(Store + "GoldTab");
+        Game.Tap(Store + "GoldTab");
         int gold = TBVariable.hasGold;
-        Tap(Row + "BuyButton");
-        Tap("Canvas/YesNoPopup(Clone)/OkButton");
+        Game.Tap(Row + "BuyButton");
+        Game.Tap("Canvas/YesNoPopup(Clone)/OkButton");
         Assert.True(UM_GameServiceManager.Instance.IsConnected);
-        Tap(Row + "BuyButton");
+        Game.Tap(Row + "BuyButton");
         Assert.Equal(ScriptLocalization.Get("Buy_Fail"), Game.Text("Canvas/OkPopup(Clone)/Desc"));
         Assert.Equal(gold, TBVariable.hasGold);
-        Tap("Canvas/OkPopup(Clone)/OkButton");
+        Game.Tap("Canvas/OkPopup(Clone)/OkButton");
 
         // Restore does nothing on Android; on iOS it restores through the store and draws the list again.
-        Tap(Store + "CatTab");
+        Game.Tap(Store + "CatTab");
         CatTable.catDatas[3].Buy();
-        Tap(Store + "RestoreButton");
+        Game.Tap(Store + "RestoreButton");
         Assert.Single(Rows());
         Application.platform = RuntimePlatform.IPhonePlayer;
-        Tap(Store + "RestoreButton");
+        Game.Tap(Store + "RestoreButton");
         Assert.Empty(Rows());
-        Tap(Store + "CloseButton");
+        Game.Tap(Store + "CloseButton");
 
         // The store opens over a round too.
         TBVariable.playCount_Normal = 2;
-        Tap(Title + "PlayButton");
+        Game.Tap(Title + "PlayButton");
         Host.Run(2f);
-        Tap("Canvas/GamePlay(Clone)/Top/PlusButton");
+        Game.Tap("Canvas/GamePlay(Clone)/Top/PlusButton");
         Assert.Equal(new[] { "Gold 1,000 USD 0.99", "Gold 5,000 USD 1.99", "Gold 12,000 USD 2.99" }, Rows());
     }
 
@@ -203,19 +190,19 @@ public class TitleTests
     public void TheLeaderboardButtonSignsInThenShowsTheBoardAndANewBestGivesTheTitleItsRank()
     {
         Game.Start(true);
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.True(UM_GameServiceManager.Instance.IsConnected);
         Assert.Empty(UM_GameServiceManager.Instance.shownLeaderboards);
         Assert.Null(Host.Find(Title + "BasicTitle/Rank"));
-        Tap(Title + "BasicTitle/RankingButton");
+        Game.Tap(Title + "BasicTitle/RankingButton");
         Assert.Equal(new[] { "rank_mode_2" }, UM_GameServiceManager.Instance.shownLeaderboards);
 
         TBVariable.playCount_Normal = 2;
-        Tap(Title + "PlayButton");
+        Game.Tap(Title + "PlayButton");
         Host.Run(2f);
         TBGameController.instance.SpawnUIScreen(TBWindowType.GameOver, true).GetComponent<GameOverPopup>().setScore(TBGameMode.normal, 1234, "");
         Host.Run(4f);
-        Tap("Canvas/GameOver(Clone)/Buttons/HomeButton");
+        Game.Tap("Canvas/GameOver(Clone)/Buttons/HomeButton");
         Assert.Equal(string.Format(ScriptLocalization.Get("Title_Rank_Message"), 1), Game.Text(Title + "BasicTitle/Rank/RankText"));
     }
 
@@ -228,20 +215,20 @@ public class TitleTests
         Assert.Equal("+50", Game.Text(Ad + "GetButton/Reward"));
         Assert.Equal(ScriptLocalization.Get("Accept_Reward"), Game.Text(Ad + "GetButton/Time"));
         int gold = TBVariable.hasGold;
-        Tap(Ad + "GetButton");
+        Game.Tap(Ad + "GetButton");
         Assert.Equal(gold + 50, TBVariable.hasGold);
         Assert.Equal("+" + next.rewardItem.reward_value, Game.Text(Ad + "GetButton/Reward"));
         Assert.Contains(Game.Text(Ad + "GetButton/Time"), new[] { Countdown(next.delay_time), Countdown(next.delay_time - 1) });
 
         // The next one waits for its countdown.
-        Tap(Ad + "GetButton");
+        Game.Tap(Ad + "GetButton");
         Assert.Equal(gold + 50, TBVariable.hasGold);
 
         TBVariable.adShowTime = TBVariable.adShowTime.AddSeconds(-next.delay_time);
-        Tap(Ad + "GetButton");
+        Game.Tap(Ad + "GetButton");
         Assert.Equal(gold + 50 + next.rewardItem.reward_value, TBVariable.hasGold);
 
-        Tap(Ad + "ListButton");
+        Game.Tap(Ad + "ListButton");
         Assert.Equal(new[] { "blank", "blank", "block_yellow" }, new[] { 0, 1, 2 }.Select(i => Host.Find("Canvas/ADRewardList(Clone)/Panel/Reward" + i).GetComponent<Image>().sprite.name));
 
         // A round of 1234 ends for want of room: 24 gold, and the ad adds twice that, once.
@@ -249,7 +236,7 @@ public class TitleTests
         Consent();
         Host.Run(6f);
         gold = TBVariable.hasGold;
-        Tap("Canvas/GameOver(Clone)/AdButton");
+        Game.Tap("Canvas/GameOver(Clone)/AdButton");
         Assert.Equal(gold + 48, TBVariable.hasGold);
         Assert.Null(Host.Find("Canvas/GameOver(Clone)/AdButton"));
     }
@@ -275,7 +262,7 @@ public class TitleTests
         TBVariable.adShowTime = Timef.time.AddMonths(-1);
         Host.Run(1f);
         Assert.Equal(ScriptLocalization.Get("Accept_Reward"), Game.Text(Ad + "/Time"));
-        Tap(Ad);
+        Game.Tap(Ad);
         Assert.Equal(gold + 50, TBVariable.hasGold);
     }
 
