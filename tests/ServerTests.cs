@@ -30,8 +30,7 @@ public class ServerTests : IDisposable
             server = GameServer.Start(Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N") + ".json"), now.Date.AddHours(hour + 0.5) - now);
         }
         RalvarenWebRequest.url = server.Url;
-        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox");
-        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton");
+        Game.Consent();
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
@@ -11,38 +10,13 @@ public class SurvivalTests
 {
     const string Play = "Canvas/GamePlay(Clone)/";
 
-    /// <summary>A new install, consent given; save (if any) is the round left unfinished, resumed at once. Not the first
-    /// survival round, so the help popup comes instead of the tutorial.</summary>
-    static void Boot(Action<TBGameDataManager> save = null)
+    /// <summary>A new install, consent given. Not the first survival round, so the help popup comes instead of the
+    /// tutorial.</summary>
+    static void Boot()
     {
         Game.Start();
         TBVariable.playCount_Normal = 2;
-        if (save != null)
-        {
-            TBGameDataManager data = TBGameDataManager.instance;
-            data.ResetDoc();
-            data.totalMove = 1;
-            data.GameDoc.Root.Element("currentMode").SetAttributeValue("modeId", (int)TBGameMode.normal);
-            save(data);
-            PlayerPrefs.SetString("GameData", data.GameDoc.ToString());
-        }
-        Assert.True(Host.Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox"));
-        Assert.True(Host.Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton"));
-        Host.Run(0.2f);
-    }
-
-    /// <summary>A saved board: score, combo, the piece order and the filled cells.</summary>
-    static Action<TBGameDataManager> Saved(int score, int combo, string pieces, Func<int, int, bool> filled)
-    {
-        return data =>
-        {
-            data.currentScore = score;
-            data.currentCombo = combo;
-            data.SaveSuggestedObject(pieces);
-            for (int r = 0; r < 8; r++)
-                for (int c = 0; c < 8; c++)
-                    if (filled(r, c)) data.createBlockElement(r, c, TBBlockColorName.RED);
-        };
+        Game.Consent();
     }
 
     static void DropOn(int row, int column)
@@ -89,7 +63,8 @@ public class SurvivalTests
     public void AFullRowAndColumnClearWithTheRulesScoreComboAndBonusSeconds()
     {
         // Row 7 and column 0 are full but for their crossing; the pieces are all singles (pool index 0).
-        Boot(Saved(100, 2, "0/0/0", (r, c) => (r == 7) != (c == 0)));
+        Game.SavedRound(100, 2, "0/0/0", (r, c) => (r == 7) != (c == 0));
+        Game.Consent();
         Host.Run(5f);
         float before = TBGamePlay.instance.TimerValue;
         DropOn(7, 0);
@@ -133,11 +108,9 @@ public class SurvivalTests
     public void ABoardWithNoRoomEndsInGameOverThenRetryOrHome(string button)
     {
         // Every other cell is filled (no full line), so the saved piece, a horizontal pair (pool index 1), has no room.
-        Boot(data =>
-        {
-            TBVariable.highScore_Survival = 1000;
-            Saved(1234, 0, "1/1/1", (r, c) => (r + c) % 2 == 1)(data);
-        });
+        Game.SavedRound(1234, 0, "1/1/1", (r, c) => (r + c) % 2 == 1);
+        TBVariable.highScore_Survival = 1000;
+        Game.Consent();
         Host.Run(2.5f);
         Assert.NotNull(Host.Find("Canvas/GameOver(Clone)"));
         Host.Run(6f);

@@ -72,38 +72,14 @@ public class TitleTests
         Assert.Equal(new Vector3(0, -1000, 0), Host.Find(Title + "ShopBody").transform.localPosition);
     }
 
-    /// <summary>A new install with a survival round left unfinished: its score, the pieces to come (block pool
-    /// indexes) and the cells filled where filled says. Accepting the consent popup resumes it.</summary>
-    static void SavedRound(int score, string pieces, Func<int, int, bool> filled)
-    {
-        Game.Start();
-        TBVariable.playCount_Normal = 2;
-        TBGameDataManager data = TBGameDataManager.instance;
-        data.ResetDoc();
-        data.totalMove = 1;
-        data.currentScore = score;
-        data.GameDoc.Root.Element("currentMode").SetAttributeValue("modeId", (int)TBGameMode.normal);
-        data.SaveSuggestedObject(pieces);
-        for (int r = 0; r < 8; r++)
-            for (int c = 0; c < 8; c++)
-                if (filled(r, c)) data.createBlockElement(r, c, TBBlockColorName.RED);
-        PlayerPrefs.SetString("GameData", data.GameDoc.ToString());
-    }
-
-    static void Consent()
-    {
-        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/CheckBox");
-        Game.Tap("Canvas/GDPRPopup(Clone)/Panel/OkButton");
-    }
-
     [Fact]
     public void TheEquippedCatsBuffsActOnClearsFallMovesAndGameOverGold()
     {
         // Row 7 is full but for its first cell; cat 3 (gold and score +5%, fall -10%, moves +3) is equipped.
-        SavedRound(0, "0/0/0", (r, c) => r == 7 && c > 0);
+        Game.SavedRound(0, 0, "0/0/0", (r, c) => r == 7 && c > 0);
         CatTable.catDatas[3].Buy();
         CatTable.EquipCat(CatTable.catDatas[3]);
-        Consent();
+        Game.Consent();
         Host.Run(5f);
 
         float fall = TBBlockTrayManager.instance.blockDropTimer;
@@ -232,8 +208,8 @@ public class TitleTests
         Assert.Equal(new[] { "blank", "blank", "block_yellow" }, new[] { 0, 1, 2 }.Select(i => Host.Find("Canvas/ADRewardList(Clone)/Panel/Reward" + i).GetComponent<Image>().sprite.name));
 
         // A round of 1234 ends for want of room: 24 gold, and the ad adds twice that, once.
-        SavedRound(1234, "1/1/1", (r, c) => (r + c) % 2 == 1);
-        Consent();
+        Game.SavedRound(1234, 0, "1/1/1", (r, c) => (r + c) % 2 == 1);
+        Game.Consent();
         Host.Run(6f);
         gold = TBVariable.hasGold;
         Game.Tap("Canvas/GameOver(Clone)/AdButton");
