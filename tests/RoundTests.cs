@@ -58,17 +58,6 @@ public class RoundTests
         Host.Run(0.3f);
     }
 
-    static void DropOn(int row, int column)
-    {
-        Host.Drag(300, 970, 80 + 80 * column, 656 - 80 * row);
-        Host.Run(0.5f);
-    }
-
-    static string[] Filled()
-    {
-        return TBBlockManager.instance.BlockList.Where(b => b.isFilled).Select(b => b.name + ":" + b.blockData.colorName).OrderBy(s => s).ToArray();
-    }
-
     static string[] Marked()
     {
         return TBBlockManager.instance.BlockList.Where(b => b.blockStatus == TBBlockStatus.Select).Select(b => b.name).OrderBy(s => s).ToArray();
@@ -104,14 +93,14 @@ public class RoundTests
         Assert.NotNull(Host.Find(Play + "Effects/SelectLine"));
         Assert.Equal(450, TBVariable.hasGold);
         TapCell(5, 6);
-        Assert.Equal(new[] { "Block_2_2:RED", "Block_6_6:RED" }, Filled());
+        Assert.Equal(new[] { "2,2:RED", "6,6:RED" }, Game.Filled());
         Assert.Equal("150 100 150 200", Prices());
 
         TapItem("PaintButton");
         TapCell(2, 2);
         Assert.Equal(new[] { "Block_2_2", "Block_6_6" }, Marked());
         TapCell(6, 6);
-        Assert.Empty(Filled());
+        Assert.Empty(Game.Filled());
         Assert.Null(Host.Find(Play + "HintHolder/ItemHint"));
         Assert.Equal("150 100 200 200", Prices());
 
@@ -154,7 +143,7 @@ public class RoundTests
         TapItem("ClockButton");
         Assert.Equal("100 100 150 400", Prices());
         Assert.Equal(500, TBVariable.hasGold);
-        DropOn(7, 0);
+        Game.DropOn(7, 0, 0.5f);
         Game.Restart();
         Host.Run(2f);
         Assert.Equal("100 100 150 400", Prices());
@@ -179,10 +168,10 @@ public class RoundTests
         Assert.Equal(new[] { "Block_1_0", "Block_3_0" }, Marked());
         TapCell(1, 1);
         Assert.Equal(new[] { "Block_1_1" }, Marked());
-        Assert.Equal(4, Filled().Length);
+        Assert.Equal(4, Game.Filled().Length);
         Assert.Equal(500, TBVariable.hasGold);
         TapCell(6, 1);
-        Assert.Equal(new[] { "Block_1_0:RED", "Block_3_0:RED", "Block_3_2:RED" }, Filled());
+        Assert.Equal(new[] { "1,0:RED", "3,0:RED", "3,2:RED" }, Game.Filled());
         Assert.Equal(400, TBVariable.hasGold);
     }
 
@@ -193,15 +182,15 @@ public class RoundTests
         StartRound("StageButton", "9/0/0/3/3/1/2/0");
         Host.Run(2f);
         TapItem("ClockButton");
-        DropOn(1, 0);
-        DropOn(7, 0);
-        DropOn(7, 1);
-        DropOn(7, 2);
-        DropOn(7, 5);
+        Game.DropOn(1, 0, 0.5f);
+        Game.DropOn(7, 0, 0.5f);
+        Game.DropOn(7, 1, 0.5f);
+        Game.DropOn(7, 2, 0.5f);
+        Game.DropOn(7, 5, 0.5f);
         TBGamePlay round = TBGamePlay.instance;
         TBBlockTrayManager tray = TBBlockTrayManager.instance;
         // Row 7 cleared with 2 red in it: 8 cells at ceil(30 * 1.1) = 33; five moves of the 20 spent, 0.04 s faster each.
-        string[] board = Filled();
+        string[] board = Game.Filled();
         Assert.Equal(4, board.Length);
         object[] left = { round.Score, round.Combo, round.TotalMove, round.remainMoveCount, round.remainBlockCount[0], tray.dropBlock.name, tray.nextBlock.name, tray.blockDropTime };
         Assert.Equal(new object[] { 264, 1, 5, 15, 2, "Line2H(Clone)", "Line2V(Clone)", 7.8f }, left);
@@ -211,7 +200,7 @@ public class RoundTests
         round = TBGamePlay.instance;
         tray = TBBlockTrayManager.instance;
         Assert.Equal(TBGameMode.stage, TBGamePlay.GamePlayMode);
-        Assert.Equal(board, Filled());
+        Assert.Equal(board, Game.Filled());
         Assert.Equal(left, new object[] { round.Score, round.Combo, round.TotalMove, round.remainMoveCount, round.remainBlockCount[0], tray.dropBlock.name, tray.nextBlock.name, tray.blockDropTime });
         Assert.Equal("15", Game.Text(Play + "StageHolder/StagePanel/Moves"));
         Assert.Equal("2", Game.Text(Play + "StageHolder/StagePanel/Goal0/Count"));
@@ -238,11 +227,11 @@ public class RoundTests
         Assert.Equal(new[] { "<color=#ff0000ff>2</color>", "5" }, bombs.Select(b => b.txt_count.text));
         Assert.Equal(new[] { "warning", "basic" }, bombs.Select(Animation));
 
-        DropOn(0, 0);
+        Game.DropOn(0, 0, 0.5f);
         Assert.Equal(new[] { "<color=#ff0000ff>1</color>", "4" }, bombs.Select(b => b.txt_count.text));
         Assert.Equal(new[] { "4", "1" }, XDocument.Parse(PlayerPrefs.GetString("GameData")).Root.Elements("bomb").Select(b => b.Attribute("number").Value));
 
-        DropOn(0, 1);
+        Game.DropOn(0, 1, 0.5f);
         Assert.Equal(TBGameStatus.GameOver, TBGamePlay.instance.gameStatus);
         Host.Run(1.5f);
         Assert.Equal("Boom!", Game.Text("Canvas/GameOver(Clone)/Reason/Text"));
@@ -258,7 +247,7 @@ public class RoundTests
             data.createBlockElement(0, 7, TBBlockColorName.BLUE);
             data.createBombElement(0, 7, 2);
         });
-        DropOn(7, 0);
+        Game.DropOn(7, 0, 0.5f);
         Host.Run(1.5f);
         Assert.Equal(TBGameStatus.Idle, TBGamePlay.instance.gameStatus);
         Assert.Equal(new[] { "Block_0_7" }, TBGamePlay.instance.activeBombs.Select(b => b.parentBlock.name));

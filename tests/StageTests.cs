@@ -36,12 +36,6 @@ public class StageTests
             b.SetBlockStatus(colours[i++ % colours.Length], TBBlockStatus.Filled);
     }
 
-    static void DropOn(int row, int column)
-    {
-        Host.Drag(300, 970, 80 + 80 * column, 656 - 80 * row);
-        Host.Run(1f);
-    }
-
     [Fact]
     public void AStageShowsItsGoalsClearedColoursCountDownAndAClearPaysWithTheCatBuffThenNextPlaysTheNextStage()
     {
@@ -56,12 +50,12 @@ public class StageTests
 
         // Row 7: three yellow and four blue blocks, then the red single; only yellow is a goal.
         Fill(7, TBBlockColorName.YELLOW, TBBlockColorName.YELLOW, TBBlockColorName.YELLOW, TBBlockColorName.BLUE, TBBlockColorName.BLUE, TBBlockColorName.BLUE, TBBlockColorName.BLUE);
-        DropOn(7, 0);
+        Game.DropOn(7, 0, 1f);
         Assert.Equal(new[] { "22", "2" }, new[] { Game.Text(Panel + "Moves"), Game.Text(Panel + "Goal0/Count") });
         Assert.Null(Host.Find("Canvas/StageClear(Clone)"));
 
         Fill(7, TBBlockColorName.YELLOW);
-        DropOn(7, 0);
+        Game.DropOn(7, 0, 1f);
         Assert.Equal("2", Game.Text("Canvas/StageClear(Clone)/Stage"));
         Assert.Equal("70", Game.Text("Canvas/StageClear(Clone)/RewardGold"));
         Assert.Equal(500 + 73, TBVariable.hasGold);
@@ -89,7 +83,7 @@ public class StageTests
         for (int i = 0; i < 20; i++)
         {
             Assert.Null(Host.Find("Canvas/StageFail(Clone)"));
-            DropOn(i / 4, i % 4);
+            Game.DropOn(i / 4, i % 4, 1f);
         }
         Assert.Equal("Out of moves!", Game.Text("Canvas/StageFail(Clone)/Reason"));
         Assert.Equal(1, TBVariable.currentStageID);
@@ -110,7 +104,7 @@ public class StageTests
         Assert.Equal(new[] { "19", "19", "19" }, new[] { 0, 1, 2 }.Select(i => Game.Text(Panel + "Goal" + i + "/Count")));
         // Stage 30: 19 each of green, mint and blue; the whole board is cleared (21 of each).
         Fill(0, TBBlockColorName.GREEN, TBBlockColorName.MINT, TBBlockColorName.BLUE);
-        DropOn(7, 0);
+        Game.DropOn(7, 0, 1f);
         Assert.Equal("30", Game.Text("Canvas/StageClear(Clone)/Stage"));
         Assert.Equal(500 + 350, TBVariable.hasGold);
 

@@ -19,16 +19,6 @@ public class SurvivalTests
         Game.Consent();
     }
 
-    static void DropOn(int row, int column)
-    {
-        Host.Drag(300, 970, 80 + 80 * column, 656 - 80 * row);
-    }
-
-    static string[] Filled()
-    {
-        return TBBlockManager.instance.BlockList.Where(b => b.isFilled).Select(b => b.blockData.rowId + "," + b.blockData.columnId).OrderBy(s => s).ToArray();
-    }
-
     /// <summary>The saved board: "row,column:colour" of each cell whose colour is not NONE.</summary>
     static string[] SavedFilled()
     {
@@ -50,12 +40,11 @@ public class SurvivalTests
 
         TBBlockGroup piece = TBBlockTrayManager.instance.dropBlock;
         Assert.Same(Host.Find(Play + "Lane").transform, piece.transform.parent);
-        string[] shape = piece.ObjectDetails.objectBlocksids.Select(o => (5 + o.rowID) + "," + (2 + o.columnId)).OrderBy(s => s).ToArray();
-        DropOn(5, 2);
-        Host.Run(0.1f);
+        string[] shape = piece.ObjectDetails.objectBlocksids.Select(o => (5 + o.rowID) + "," + (2 + o.columnId) + ":" + piece.thisBlockColorName).OrderBy(s => s).ToArray();
+        Game.DropOn(5, 2, 0.1f);
 
-        Assert.Equal(shape, Filled());
-        Assert.Equal(shape.Select(s => s + ":" + piece.thisBlockColorName), SavedFilled());
+        Assert.Equal(shape, Game.Filled());
+        Assert.Equal(shape, SavedFilled());
         Assert.NotSame(piece, TBBlockTrayManager.instance.dropBlock);
     }
 
@@ -67,11 +56,10 @@ public class SurvivalTests
         Game.Consent();
         Host.Run(5f);
         float before = TBGamePlay.instance.TimerValue;
-        DropOn(7, 0);
-        Host.Run(0.1f);
+        Game.DropOn(7, 0, 0.1f);
 
         // Two lines at combo 3: ceil(30 * 2 * (1.1 + 0.02)) = 68 a cell, the 16 cells of both lines (the crossing twice).
-        Assert.Empty(Filled());
+        Assert.Empty(Game.Filled());
         Assert.Equal(3, TBGamePlay.instance.Combo);
         Assert.Equal("3", Game.Text(Play + "ComboMessage/Number"));
         Assert.Equal("<color=#00ff1c>+2 sec</color>", Game.Text(Play + "Top/Timer/IncreaseTime"));
@@ -90,12 +78,12 @@ public class SurvivalTests
         Host.Run(1.7f + 7.3f);
         TBBlockGroup piece = TBBlockTrayManager.instance.dropBlock;
         float before = TBGamePlay.instance.TimerValue;
-        Assert.Empty(Filled());
+        Assert.Empty(Game.Filled());
 
         // The piece reaches the bottom 8 s after the help has gone.
         Host.Run(1.2f);
-        Assert.Single(Filled());
-        Assert.Equal(Filled(), SavedFilled().Select(s => s.Split(':')[0]));
+        Assert.Single(Game.Filled());
+        Assert.Equal(Game.Filled(), SavedFilled());
         Assert.Equal("<color=#ff001c>-5 sec</color>", Game.Text(Play + "Top/Timer/IncreaseTime"));
         Assert.InRange(before - TBGamePlay.instance.TimerValue, 6.1f, 6.3f);
         Assert.NotSame(piece, TBBlockTrayManager.instance.dropBlock);
@@ -131,7 +119,7 @@ public class SurvivalTests
             Assert.Null(Host.Find("Canvas/GamePlay(Clone)"));
             return;
         }
-        Assert.Empty(Filled());
+        Assert.Empty(Game.Filled());
         Assert.Equal(TBGameStatus.Idle, TBGamePlay.instance.gameStatus);
         Assert.Equal("0", Game.Text(Play + "Top/Score"));
         Assert.Equal("Best 1234", Game.Text(Play + "Top/Best"));
