@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using I2.Loc;
 using IgaworksUnityAOS;
@@ -178,10 +177,7 @@ public class ExtrasTests
     public void AsyncWebRequestRunsItsQueueInOrderAndTakesTheStatusFromTheError()
     {
         Game.NewInstall();
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-        port.Stop();
+        string url = Game.FreeLoopbackUrl();
         var listener = new HttpListener();
         listener.Prefixes.Add(url);
         listener.Start();
@@ -201,12 +197,7 @@ public class ExtrasTests
         var results = new List<string>();
         AsyncWebRequest.Post(url + "ok", new Dictionary<string, string>(), (status, data) => results.Add(status + " " + data));
         AsyncWebRequest.Get(url + "missing", null, (status, data) => results.Add(status + " " + data));
-        for (int i = 0; results.Count < 2; i++)
-        {
-            Assert.True(i < 1000, "timed out");
-            Host.Step(Frame);
-            Thread.Sleep(5);
-        }
+        Game.Until(() => results.Count == 2);
         Host.Step(Frame);
         listener.Stop();
         Assert.Equal(new[] { "Ok POST", "NotFound " }, results);

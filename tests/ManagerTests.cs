@@ -1,10 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using System.Linq;
 using System.Xml.Linq;
 using Spine.Unity;
@@ -92,67 +86,25 @@ public class ManagerTests
         Managers();
         int status = 500;
         var bodies = new List<string>();
-        using var checker = Checker(() => status, bodies);
+        using var checker = Game.ReceiptChecker(() => status, bodies);
         BillingManager.LoadStore();
         var billing = Singleton<BillingManager>.Instance;
         int answers = 0;
         UM_InAppPurchaseManager.Client.OnPurchaseFinished += result => billing.SendReceipt(result, (success, message) => answers++);
 
         UM_InAppPurchaseManager.Client.SimulatePaidPurchase("gold_1");
-        Until(() => answers == 1);
+        Game.Until(() => answers == 1);
         Assert.Contains("\"productId\":\"gold_1\"", bodies[0]);
         Assert.Equal(1, SavedReceipts());
 
         status = 200;
         UM_InAppPurchaseManager.Client.SimulatePaidPurchase("gold_1");
-        Until(() => answers == 2);
+        Game.Until(() => answers == 2);
         Assert.Equal(1, SavedReceipts());
-    }
-
-    /// <summary>A receipt checker on 127.0.0.1 answering every request with the given status and, for 200, an unverified result.</summary>
-    static HttpListener Checker(Func<int> status, List<string> bodies)
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        BillingManager.ReceiptCheckerURL = $"http://127.0.0.1:{port}/checkreceipt/checkReceipt";
-        new Thread(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    var context = listener.GetContext();
-                    using (var reader = new StreamReader(context.Request.InputStream))
-                        lock (bodies) bodies.Add(reader.ReadToEnd());
-                    context.Response.StatusCode = status();
-                    byte[] answer = Encoding.UTF8.GetBytes("{\"result\":{\"success\":0,\"verify_time\":0}}");
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                }
-            }
-            catch (Exception) { }
-        }) { IsBackground = true }.Start();
-        return listener;
     }
 
     static int SavedReceipts()
     {
         return XDocument.Parse(PlayerPrefs.GetString("PurchaseInfo")).Root.Elements("purchaseinfo").Count();
-    }
-
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; !done(); i++)
-        {
-            Assert.True(i < 500, "timed out");
-            Host.Step(Frame);
-            Thread.Sleep(10);
-        }
     }
 }

@@ -1,11 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -249,32 +243,12 @@ public class TitleTests
         // the checker listening on 127.0.0.1.
         Game.NewInstall();
         PlayerPrefs.SetString("PurchaseInfo", "<resources><purchaseinfo id=\"gp_gold_1000\" token=\"token-1\" receipt=\"GPA.1\" /></resources>");
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        using var checker = new HttpListener();
-        checker.Prefixes.Add($"http://127.0.0.1:{port}/");
-        checker.Start();
-        string body = null;
-        checker.BeginGetContext(result =>
-        {
-            HttpListenerContext context = checker.EndGetContext(result);
-            body = new StreamReader(context.Request.InputStream).ReadToEnd();
-            byte[] answer = Encoding.UTF8.GetBytes("{\"result\":{\"success\":0,\"verify_time\":0}}");
-            context.Response.OutputStream.Write(answer, 0, answer.Length);
-            context.Response.Close();
-        }, null);
-        BillingManager.ReceiptCheckerURL = $"http://127.0.0.1:{port}/checkreceipt/checkReceipt";
+        var bodies = new List<string>();
+        using var checker = Game.ReceiptChecker(() => 200, bodies);
         TBVariable.IsShowGDPR = true;
         Boot.Scene();
 
-        for (int i = 0; PlayerPrefs.GetString("PurchaseInfo").Contains("purchaseinfo"); i++)
-        {
-            Assert.True(i < 500, "timed out");
-            Host.Step(1f / 30f);
-            Thread.Sleep(10);
-        }
-        Assert.Contains("\"productId\":\"gp_gold_1000\",\"token\":\"token-1\"", body);
+        Game.Until(() => !PlayerPrefs.GetString("PurchaseInfo").Contains("purchaseinfo"));
+        Assert.Contains("\"productId\":\"gp_gold_1000\",\"token\":\"token-1\"", bodies[0]);
     }
 }
