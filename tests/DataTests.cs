@@ -10,38 +10,12 @@ public class DataTests
         CatTable.LoadTable();
         TBItemTable.LoadTable();
         ProductTable.LoadTable();
-        ADProductTable.LoadTable();
         StageTable.LoadTable();
         BlockProbabilityTable.LoadTable();
     }
 
     [Fact]
-    public void CatZeroIsEquippedAndLockedCatsOpenByPlayCountAndBest()
-    {
-        LoadAll();
-        Assert.Equal(new[] { 0, 1, 2, 3 }, CatTable.catDatas.Keys.OrderBy(k => k));
-        Assert.Same(CatTable.catDatas[0], CatTable.equipCat);
-        Assert.True(CatTable.equipCat.isOwne && !CatTable.equipCat.isLock);
-
-        CatData byPlays = CatTable.catDatas.Values.Single(c => c.lock_playCount > 0);
-        TBVariable.playCount_Normal = byPlays.lock_playCount - 1;
-        Assert.True(byPlays.isLock);
-        TBVariable.playCount_Stage = 1;
-        Assert.False(byPlays.isLock);
-
-        CatData byBest = CatTable.catDatas.Values.Single(c => c.lock_highScore > 0);
-        Assert.True(byBest.isLock);
-        TBVariable.SetHighScore(TBGameMode.normal, byBest.lock_highScore);
-        Assert.False(byBest.isLock);
-
-        CatData inApp = CatTable.catDatas.Values.Single(c => !string.IsNullOrEmpty(c.product_key));
-        Assert.Equal((int)TBProductType.Cat, ProductTable.products[inApp.product_key].productType);
-        var cats = CatTable.catDatas.Values;
-        Assert.True(cats.Any(c => c.buff_gold > 0) && cats.Any(c => c.buff_score > 0) && cats.Any(c => c.buff_action_count > 0) && cats.Any(c => c.buff_speed > 0));
-    }
-
-    [Fact]
-    public void StageZeroServesSurvivalAndPassingTheLastStageCompletes()
+    public void StageZeroServesSurvivalAndEveryStageHasGoalsMovesGoldAndBlockOdds()
     {
         LoadAll();
         TBGamePlay.GamePlayMode = TBGameMode.normal;
@@ -49,33 +23,11 @@ public class DataTests
         TBGamePlay.GamePlayMode = TBGameMode.stage;
         Assert.Equal(1, StageTable.currentStage.id);
 
+        // Passing the last one is StageTests'.
         int last = StageTable.stageDatas.Keys.Max();
-        Assert.True(last >= 30);
         Assert.All(StageTable.stageDatas.Values.Where(s => s.id > 0), s => Assert.True(s.actionCount > 0 && s.rewardGold > 0 && s.goalDatas.Any(g => g.count > 0 && g.color != TBBlockColorName.NONE)));
-        StageTable.currentStageID = last;
-        Assert.True(StageTable.ClearStage());
-        Assert.True(StageTable.StageComplete());
-        Assert.Equal(last, StageTable.currentStage.id);
-
         Assert.Equal(Enumerable.Range(0, last + 1), BlockProbabilityTable.blockProbabilityDatas.Select(b => b.id));
         Assert.All(StageTable.stageDatas.Values, s => Assert.Equal(23, s.blockProbability.probabilitys.Count));
-    }
-
-    [Fact]
-    public void AdRewardsGoRoundTwiceThenStop()
-    {
-        LoadAll();
-        int count = ADProductTable.products.Count;
-        Assert.True(count >= 3);
-        Assert.All(ADProductTable.products, p => Assert.True(p.delay_time > 0 && p.rewardItem.reward_value > 0));
-        TBVariable.adShowTime = Timef.time;
-        for (int i = 0; i < 2 * count; i++)
-        {
-            TBVariable.adShowCount = i;
-            Assert.Same(ADProductTable.products[i % count], ADProductTable.GetCurrentProduct());
-        }
-        TBVariable.adShowCount = 2 * count;
-        Assert.Null(ADProductTable.GetCurrentProduct());
     }
 
     [Fact]

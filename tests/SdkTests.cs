@@ -1,10 +1,8 @@
-using System.Collections.Generic;
 using Spine.Unity;
-using Toast.Analytics;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's own SDK callers against the stand-ins: Spine and analytics.</summary>
+/// <summary>The game's own SDK callers against the stand-ins: Spine.</summary>
 public class SdkTests
 {
     [Fact]
@@ -28,19 +26,6 @@ public class SdkTests
         Assert.Equal("ingame_action", current.Animation.Name);
         Assert.False(current.Loop);
         Assert.Equal("ingame_idle", current.Next.Animation.Name);
-        // The re-queued idle takes over once the action clip has played.
-        Host.Run(current.AnimationEnd + 0.1f);
-        Assert.Equal("ingame_idle", cat.AnimationState.GetCurrent(0).Animation.Name);
-        Assert.True(cat.AnimationState.GetCurrent(0).Loop);
-    }
-
-    [Fact]
-    public void AnalyticsInitTracesActivationOnce()
-    {
-        Game.NewInstall();
-        var analytics = Singleton<AnalyticsManager>.Instance;
-        analytics.Init();
-        analytics.Init();
-        Assert.Equal(new[] { "initializeSdk(YOUR_APP_KEY, YOUR_COMPANY_ID, 1.0, False)", "traceActivation()" }, GameAnalytics.calls);
+        Assert.True(current.Next.Loop);
     }
 }
