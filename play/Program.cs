@@ -7,8 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// Plays the Unity player's part: builds the boot scene (or, given the argument "sample", the ad
-/// SDK's sample screen; given "library", the library example), runs frames in real time and reads one command a line from standard
-/// input (see the README).
+/// SDK's sample screen; given "library", the library example), runs frames in real time and reads
+/// one command a line from standard input (see the README).
 /// </summary>
 public static class Program
 {

@@ -42,7 +42,7 @@ namespace UnityEngine
             EventSystem.s_Pointer = null;
             Time.frameCount = 0;
             Time.deltaTime = Time.unscaledDeltaTime = 0f;
-            Time.timeAsDouble = Time.unscaledTimeAsDouble = 0;
+            Time.timeAsDouble = 0;
             PlayerPrefs.Load(prefsPath);
             Resources.Clear();
             Application.Init();
@@ -56,7 +56,6 @@ namespace UnityEngine
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt;
             Time.timeAsDouble += Time.deltaTime;
-            Time.unscaledTimeAsDouble += dt;
 
             MonoBehaviour[] all = behaviours.ToArray();
             RunStarts(all);

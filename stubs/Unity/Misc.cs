@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         internal static double timeAsDouble { get; set; }
         public static float time { get { return (float)timeAsDouble; } }
-        internal static double unscaledTimeAsDouble { get; set; }
         internal static int frameCount { get; set; }
     }
 
@@ -177,7 +176,7 @@ namespace UnityEngine
         public float length { get { return m_Length; } }
     }
 
-    /// <summary>Plays nothing audible: it keeps what plays and for how long (clip length, unscaled game time).</summary>
+    /// <summary>Plays nothing audible: it keeps what plays and for how long (clip length, game time).</summary>
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -185,7 +184,7 @@ namespace UnityEngine
         double m_PlayEnd = -1;
         readonly List<double> m_OneShotEnds = new List<double>();
 
-        static double Now { get { return Time.unscaledTimeAsDouble; } }
+        static double Now { get { return Time.timeAsDouble; } }
 
         public bool isPlaying
         {
