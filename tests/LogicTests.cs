@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's own rules that need no frame loop: owned cats, table decoding.</summary>
+/// <summary>The game's own rules that need no frame loop: owned cats, table decoding, secure variables.</summary>
 public class LogicTests
 {
     [Fact]
@@ -30,6 +30,13 @@ public class LogicTests
         CatTable.owneCatIds.Clear();
         CatTable.SaveOwneInfo();
         Assert.Equal("", PlayerPrefs.GetString("owneCatIds"));
+    }
+
+    [Fact]
+    public void SecureVarsReadBackUnsignedValuesAboveTheSignedMaximum()
+    {
+        Assert.Equal((ushort)40000, new SGuard.CSecureVar<ushort>(40000).Get());
+        Assert.Equal(3000000000u, new SGuard.CSecureVar<uint>(3000000000u).Get());
     }
 
     [Fact]

@@ -56,12 +56,27 @@ namespace SGuard
         {
             return (T)Convert.ChangeType(BitConverter.ToInt64(acBuff, 0), typeof(T));
         }
+
+        public T ConvertUInt16(byte[] acBuff)
+        {
+            return (T)Convert.ChangeType(BitConverter.ToUInt16(acBuff, 0), typeof(T));
+        }
+
+        public T ConvertUInt32(byte[] acBuff)
+        {
+            return (T)Convert.ChangeType(BitConverter.ToUInt32(acBuff, 0), typeof(T));
+        }
+
+        public T ConvertUInt64(byte[] acBuff)
+        {
+            return (T)Convert.ChangeType(BitConverter.ToUInt64(acBuff, 0), typeof(T));
+        }
         #endregion
 
         #region GET
         /// <summary>
-        /// The decoded bytes are read by type size (char takes the 2-byte path) and converted back
-        /// to T with Convert.ChangeType.
+        /// The decoded bytes are read by type size (char takes the 2-byte path), unsigned types as
+        /// unsigned, and converted back to T with Convert.ChangeType.
         /// </summary>
         public T Get()
         {
@@ -78,6 +93,10 @@ namespace SGuard
                         {
                             return ConvertBool(buff);
                         }
+                        else if (typeof(T).Equals(typeof(sbyte)))
+                        {
+                            return (T)Convert.ChangeType((sbyte)buff[0], typeof(T));
+                        }
                         else
                         {
                             return ConvertInt16(buff);
@@ -85,13 +104,24 @@ namespace SGuard
                     }
                 case 2:
                     {
-                        return ConvertInt16(buff);
+                        if (typeof(T).Equals(typeof(ushort)) || typeof(T).Equals(typeof(char)))
+                        {
+                            return ConvertUInt16(buff);
+                        }
+                        else
+                        {
+                            return ConvertInt16(buff);
+                        }
                     }
                 case 4:
                     {
                         if (typeof(T).Equals(typeof(float)))
                         {
                             return ConvertFloat(buff);
+                        }
+                        else if (typeof(T).Equals(typeof(uint)))
+                        {
+                            return ConvertUInt32(buff);
                         }
                         else
                         {
@@ -103,6 +133,10 @@ namespace SGuard
                         if (typeof(T).Equals(typeof(double)))
                         {
                             return ConvertDouble(buff);
+                        }
+                        else if (typeof(T).Equals(typeof(ulong)))
+                        {
+                            return ConvertUInt64(buff);
                         }
                         else
                         {
@@ -121,9 +155,9 @@ namespace SGuard
         #region SET
 
         /// <summary>
-        /// float and double keep their own byte layout; all other types are widened to Int64 and
-        /// only the first m_nTypeSize bytes are stored. For example, int 300 gives 2C 01 00 00 ...
-        /// and four bytes are kept.
+        /// float, double and ulong keep their own byte layout; all other types are widened to
+        /// Int64 and only the first m_nTypeSize bytes are stored. For example, int 300 gives
+        /// 2C 01 00 00 ... and four bytes are kept.
         /// </summary>
         public bool Set(T value)
         {
@@ -142,6 +176,10 @@ namespace SGuard
             else if (typeof(T).Equals(typeof(double)))
             {
                 buff = BitConverter.GetBytes(Convert.ToDouble(value));
+            }
+            else if (typeof(T).Equals(typeof(ulong)))
+            {
+                buff = BitConverter.GetBytes(Convert.ToUInt64(value));
             }
             else
             {

@@ -106,7 +106,7 @@ namespace SGuard
                 return;
             }
             // When the guard returns early, pBuff is left unwritten.
-            if (nBuffSize > 8 && m_nTypeSize > nBuffSize)
+            if (nBuffSize > 8 || m_nTypeSize > nBuffSize)
             {
                 return;
             }
@@ -237,11 +237,9 @@ namespace SGuard
                 m_pstStrg[nOldIndex].bActive = false;
             }
 
-            // The check copy is refreshed only while NotifyEvent.bEnable is set.
-            if (NotifyEvent.bEnable == true)
-            {
-                SetIntegrityCheckValue(nIndex);
-            }
+            // The check copy is refreshed on every write, so a value set before SetCallback still
+            // verifies once verification is enabled.
+            SetIntegrityCheckValue(nIndex);
             return true;
         }
 
