@@ -125,7 +125,15 @@ public class AsyncWebRequest : MonoBehaviour {
 	}
 	
 	protected virtual HttpWebRequest _GetRequest(PostObject postObj) {
-		HttpWebRequest req = (HttpWebRequest)WebRequest.Create(postObj.url);
+		// The parameters are form-encoded into the query string of a GET and the body of a POST.
+		string param = string.Empty;
+		if (postObj.param != null) {
+			foreach (KeyValuePair<string,string> pair in postObj.param) {
+				param += (param.Length > 0 ? "&" : "") + Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value);
+			}
+		}
+		string url = postObj.Method == Method.GET && param.Length > 0 ? postObj.url + (postObj.url.Contains("?") ? "&" : "?") + param : postObj.url;
+		HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
 		X509Certificate2 cert = _GetCert();
 		if( cert != null ) {
 			req.ClientCertificates.Add(cert);
@@ -133,6 +141,13 @@ public class AsyncWebRequest : MonoBehaviour {
 		// The HTTP verb is the enum member's name, "GET" or "POST".
 		req.Method = postObj.Method.ToString();
 		req.ContentType = "application/x-www-form-urlencoded";
+		if (postObj.Method == Method.POST) {
+			byte[] data = System.Text.Encoding.UTF8.GetBytes(param);
+			req.ContentLength = data.Length;
+			using (Stream requestStream = req.GetRequestStream()) {
+				requestStream.Write(data, 0, data.Length);
+			}
+		}
 		return req;
 	}
 	
@@ -179,6 +194,7 @@ public class AsyncWebRequest : MonoBehaviour {
 		public WebRequest webRequest;
 		public WebResponse webResponse;
 		public string errorMessage;
+		public RegisteredWaitHandle waitHandle;
 		
 		public RequestState()
 		{
@@ -202,7 +218,7 @@ public class AsyncWebRequest : MonoBehaviour {
 		IAsyncResult awr = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), requestState);
 		// If the wait handle is not signalled within TIMEOUT * 1000 = 40000 ms,
 		// ScanTimeoutCallback aborts the request. The callback fires only once.
-		ThreadPool.RegisterWaitForSingleObject(awr.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), requestState, TIMEOUT * 1000, true);
+		requestState.waitHandle = ThreadPool.RegisterWaitForSingleObject(awr.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), requestState, TIMEOUT * 1000, true);
 		// Polls once per frame instead of blocking the main thread on the thread-pool response,
 		// until RespCallback, which runs after completion, has stored the response or the error.
 		while (!awr.IsCompleted || (requestState.webResponse == null && requestState.errorMessage == null)) {
@@ -210,7 +226,7 @@ public class AsyncWebRequest : MonoBehaviour {
 		}
 		bool error = false;
 		// Status is taken from digits found anywhere in the exception message, checked in the
-		// order 404, 400, 403, 500. An unmatched message leaves status at Ok.
+		// order 404, 400, 403, 500. An unmatched message, such as a refused connection, is Unknown.
 		if(requestState != null && requestState.errorMessage != null){
 			error = true;
 			if (requestState.errorMessage.Contains(((int)HttpStatus.NotFound).ToString()))
@@ -233,6 +249,10 @@ public class AsyncWebRequest : MonoBehaviour {
 			{
 				status = HttpStatus.Timeout;
 			}
+			else
+			{
+				status = HttpStatus.Unknown;
+			}
 		}
 		
 		// On error there is no response, so the callback receives an empty string.
@@ -241,13 +261,19 @@ public class AsyncWebRequest : MonoBehaviour {
 		if (res != null) {
 			var srReadData = new StreamReader(res.GetResponseStream(), System.Text.Encoding.UTF8);
 			strResult = srReadData.ReadToEnd();
+			srReadData.Close();
+			res.Close();
 		}
-		if(queue.callBackString != null){
-			queue.callBackString(status, strResult);
+		try {
+			if(queue.callBackString != null){
+				queue.callBackString(status, strResult);
+			}
+		} finally {
+			// Must be cleared before doRequest, or doRequest returns early and the queue stalls;
+			// both run even when the callback throws.
+			isLoading = false;
+			doRequest();
 		}
-		// Must be cleared before doRequest, or doRequest returns early and the queue stalls.
-		isLoading = false;
-		doRequest();
 	}
 	
 	private void _init() {
@@ -279,7 +305,10 @@ public class AsyncWebRequest : MonoBehaviour {
 		try {
 			state.webResponse = request.EndGetResponse(asyncResult);
 		} catch (WebException ex) {
-			state.errorMessage = ex.Message;
+			// A timeout's message, written before the abort that ends up here, is kept.
+			if (state.errorMessage == null) {
+				state.errorMessage = ex.Message;
+			}
 		}
 	}
 	
@@ -287,11 +316,12 @@ public class AsyncWebRequest : MonoBehaviour {
 		if (timedOut) {
 			RequestState requestState = state as RequestState;
 			if (requestState != null) {
-				requestState.webRequest.Abort();
 				requestState.errorMessage = HttpStatus.Timeout.ToString();
+				requestState.webRequest.Abort();
 			}
 		} else {
-			RegisteredWaitHandle handle = state as RegisteredWaitHandle;
+			// Null when the request completed before the registration returned.
+			RegisteredWaitHandle handle = ((RequestState)state).waitHandle;
 			if (handle != null) {
 				handle.Unregister(null);
 			}
@@ -320,7 +350,7 @@ public class AsyncWebRequest : MonoBehaviour {
 					chain.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
 					chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
 					chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan (0, 1, 0);
-					chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllFlags;
+					chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
 					bool chainIsValid = chain.Build ((X509Certificate2)certificate);
 					if (!chainIsValid){
 						isOk = false;

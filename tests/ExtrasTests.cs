@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using I2.Loc;
 using IgaworksUnityAOS;
@@ -183,24 +187,50 @@ public class ExtrasTests
         listener.Start();
         var server = new Thread(() =>
         {
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 3; i++)
             {
                 HttpListenerContext c = listener.GetContext();
                 c.Response.StatusCode = c.Request.Url.AbsolutePath == "/ok" ? 200 : 404;
-                byte[] body = System.Text.Encoding.UTF8.GetBytes(c.Request.HttpMethod);
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(c.Request.HttpMethod + c.Request.Url.Query + " " + new StreamReader(c.Request.InputStream).ReadToEnd());
                 c.Response.OutputStream.Write(body, 0, body.Length);
                 c.Response.Close();
             }
         });
         server.Start();
 
+        // A server whose certificate is self-signed, for 127.0.0.1.
+        var request = new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddIpAddress(IPAddress.Loopback);
+        request.CertificateExtensions.Add(names.Build());
+        X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        var tls = new TcpListener(IPAddress.Loopback, 0);
+        tls.Start();
+        new Thread(() =>
+        {
+            using (TcpClient client = tls.AcceptTcpClient())
+            using (var stream = new SslStream(client.GetStream()))
+            {
+                try
+                {
+                    stream.AuthenticateAsServer(certificate);
+                    stream.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nhi"));
+                }
+                catch (Exception) { }
+            }
+        }) { IsBackground = true }.Start();
+
         var results = new List<string>();
-        AsyncWebRequest.Post(url + "ok", new Dictionary<string, string>(), (status, data) => results.Add(status + " " + data));
-        AsyncWebRequest.Get(url + "missing", null, (status, data) => results.Add(status + " " + data));
-        Game.Until(() => results.Count == 2);
+        AsyncWebRequest.Post(url + "ok", new Dictionary<string, string> { { "id", "a b" }, { "n", "1" } }, (status, data) => results.Add(status + " " + data));
+        AsyncWebRequest.Get(url + "ok", new Dictionary<string, string> { { "id", "a&b" } }, (status, data) => results.Add(status + " " + data));
+        AsyncWebRequest.Get(url + "missing", null, (status, data) => { results.Add(status + " " + data); throw new InvalidOperationException(); });
+        AsyncWebRequest.Post("http://127.0.0.1:9/", new Dictionary<string, string> { { "n", "1" } }, (status, data) => results.Add(status + " " + data));
+        AsyncWebRequest.Get("https://127.0.0.1:" + ((IPEndPoint)tls.LocalEndpoint).Port + "/", null, (status, data) => results.Add(status + " " + data));
+        Game.Until(() => results.Count == 5);
         Host.Step(Frame);
         listener.Stop();
-        Assert.Equal(new[] { "Ok POST", "NotFound " }, results);
+        tls.Stop();
+        Assert.Equal(new[] { "Ok POST id=a%20b&n=1", "Ok GET?id=a%26b ", "NotFound ", "Unknown ", "Unknown " }, results);
         Assert.Null(GameObject.Find(AsyncWebRequest.TAG));
     }
 
