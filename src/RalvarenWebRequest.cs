@@ -237,7 +237,7 @@ public partial class RalvarenWebRequest : MonoBehaviour
 
             // After TIMEOUT * 1000 = 40,000 ms without completion, ScanTimeoutCallback aborts the
             // request. executeOnlyOnce is true, so it fires at most once.
-            ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, ScanTimeoutCallback, requestState, TIMEOUT * 1000, true);
+            requestState.waitHandle = ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, ScanTimeoutCallback, requestState, TIMEOUT * 1000, true);
         }
         catch (WebException e)
         {
@@ -299,52 +299,62 @@ public partial class RalvarenWebRequest : MonoBehaviour
         }
 
 
-        if (status != HttpStatus.Ok)
+        try
         {
-            // Every failure path hands the callback string.Empty, never null.
-            if (queue.callback != null)
-                queue.callback(status, string.Empty);
-        }
-        else
-        {
-
-            try
+            if (status != HttpStatus.Ok)
             {
-                
-                ////////////////////////////////////////////
-                // Response from server
-                WebResponse response = webRequest.GetResponse();
-                
-                // Get the stream associated with the response.
-                Stream receiveStream = response.GetResponseStream();
-               
-                // Pipes the stream to a higher level stream reader with the required encoding format. 
-                StreamReader readStream = new StreamReader(receiveStream, Encoding.UTF8);
+                // Every failure path hands the callback string.Empty, never null.
+                if (queue.callback != null)
+                    queue.callback(status, string.Empty);
+            }
+            else
+            {
+                string data = string.Empty;
+                WebResponse response = null;
 
-                string data = MadUtil.MadCrypt.AESDecrypt256(readStream.ReadToEnd(), ralvarenKey, ivSize);
+                try
+                {
+                    
+                    ////////////////////////////////////////////
+                    // Response from server
+                    response = webRequest.GetResponse();
+                    
+                    // Get the stream associated with the response.
+                    Stream receiveStream = response.GetResponseStream();
+                   
+                    // Pipes the stream to a higher level stream reader with the required encoding format. 
+                    StreamReader readStream = new StreamReader(receiveStream, Encoding.UTF8);
 
-                readStream.Close();
-                receiveStream.Close();
-                response.Close();
+                    data = MadUtil.MadCrypt.AESDecrypt256(readStream.ReadToEnd(), ralvarenKey, ivSize);
 
+                    readStream.Close();
+                    receiveStream.Close();
+                    response.Close();
+                }
+                catch
+                {
+                    // Any exception while reading or decrypting the body is reported as Unknown
+                    // with an empty string, and the response is closed.
+                    if (response != null)
+                        response.Close();
+                    status = HttpStatus.Unknown;
+                    data = string.Empty;
+                }
+
+                // Called once, outside the try: an exception of the callback is its own.
                 if (queue.callback != null)
                 {
                     queue.callback(status, data);
                 }
             }
-            catch
-            {
-                // Any exception while reading, decrypting or handling the body is reported as
-                // Unknown with an empty string.
-                if (queue.callback != null)
-                    queue.callback(HttpStatus.Unknown, string.Empty);
-            }
         }
-
-        // This is the only place that moves the queue forward after the first request. It must run
-        // on every path, or later posts wait forever.
-        isLoading = false;
-        doRequest();
+        finally
+        {
+            // This is the only place that moves the queue forward after the first request. It
+            // must run on every path, even when a callback throws, or later posts wait forever.
+            isLoading = false;
+            doRequest();
+        }
     }
 
     private void _init()
@@ -375,6 +385,7 @@ public partial class RalvarenWebRequest : MonoBehaviour
         public WebRequest webRequest = null;
         public WebResponse webResponse = null;
         public string errorMessage = null;
+        public RegisteredWaitHandle waitHandle = null;
 
         public RequestState()
         {
@@ -398,7 +409,9 @@ public partial class RalvarenWebRequest : MonoBehaviour
         }
         catch (WebException httpe)
         {
-            state.errorMessage = httpe.Message;
+            // A timeout's message, written before the abort that ends up here, is kept.
+            if (state.errorMessage == null)
+                state.errorMessage = httpe.Message;
         }
     }
 
@@ -410,14 +423,15 @@ public partial class RalvarenWebRequest : MonoBehaviour
             if (rs != null)
             {
                 // Aborting completes the pending async result, which lets the coroutine's wait
-                // loop exit.
-                rs.webRequest.Abort();
+                // loop exit; the message is written first, so the loop finds it.
                 rs.errorMessage = HttpStatus.Timeout.ToString();
+                rs.webRequest.Abort();
             }
         }
         else
         {
-            RegisteredWaitHandle rwh = state as RegisteredWaitHandle;
+            // Null when the request completed before the registration returned.
+            RegisteredWaitHandle rwh = ((RequestState)state).waitHandle;
             if (rwh != null)
             {
                 rwh.Unregister(null);

@@ -168,6 +168,7 @@ public class ServerTests : IDisposable
         Assert.Null(Host.Find(Ok + "Desc"));
 
         string results = "";
+        RalvarenWebRequest.GetMailList(success => throw new InvalidOperationException("a callback fails"));
         RalvarenWebRequest.GetCurrentTime((success, time) => results += success + " " + time.Year + ",");
         RalvarenWebRequest.GetMailList(success => results += success + ",");
         RalvarenWebRequest.ConfirmMail("welcome", success => results += success + ",");
