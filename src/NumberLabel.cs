@@ -107,6 +107,12 @@ public class NumberLabel : MonoBehaviour {
         m_animateCoroutine = null;
     }
 
+    void OnDisable()
+    {
+        // Deactivation halted the coroutine, so its handle goes too and SetValue starts a new one.
+        m_animateCoroutine = null;
+    }
+
     /// <summary>
     /// Jumps to the value without animating. With force, FrontStr and BackStr are left out.
     /// </summary>

@@ -61,6 +61,15 @@ public class EngineTests
         Host.Run(0.4f);
         Assert.Equal("100", label.text.text);
         Assert.False(label.isChange);
+
+        // Hidden mid-count, shown again and given the same target, it counts on to it.
+        label.SetValue(200);
+        Host.Run(0.35f);
+        label.gameObject.SetActive(false);
+        label.gameObject.SetActive(true);
+        label.SetValue(200);
+        Host.Run(0.75f);
+        Assert.Equal("200", label.text.text);
     }
 
     [Fact]
