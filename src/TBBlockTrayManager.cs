@@ -276,6 +276,7 @@ public class TBBlockTrayManager : MonoBehaviour
         if (nextBlock == null)
         {
             nextBlock = Instantiate(blockGroupPool[GetNextBlock()].gameObject).GetComponent<TBBlockGroup>();
+            nextBlock.groupType = GetNextBlock();
         }
 
         dropBlock = nextBlock;
@@ -288,6 +289,7 @@ public class TBBlockTrayManager : MonoBehaviour
         currentIndex++;
 
         nextBlock = Instantiate(blockGroupPool[GetNextBlock()].gameObject).GetComponent<TBBlockGroup>();
+        nextBlock.groupType = GetNextBlock();
         nextBlock.SetArea(nextBlockArea, TBBlockGroupArea.NextArea);
 
         blockDropTimer = 0;

@@ -130,6 +130,7 @@ public class RoundTests
         TapItem("RemoveButton");
         Assert.Same(next, tray.dropBlock);
         Assert.Equal("Line3H(Clone)", tray.nextBlock.name);
+        Assert.Equal(3, tray.nextBlock.groupType);
         Assert.Equal("200 400-off", Prices());
         Assert.Equal(20, TBGamePlay.instance.remainMoveCount);
     }
