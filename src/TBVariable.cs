@@ -132,7 +132,7 @@ public class TBVariable
         set
         {
             m_adShowTime = value;
-            PlayerPrefs.SetString("ShowADTime", value.ToString("yyyyMMddHHmmss"));
+            PlayerPrefs.SetString("ShowADTime", value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         }
     }
     
@@ -142,7 +142,7 @@ public class TBVariable
         set
         {
             m_needHTRewardTime_1 = value;
-            PlayerPrefs.SetString("needHTRewardTime_1", value.ToString("yyyyMMddHHmmss"));
+            PlayerPrefs.SetString("needHTRewardTime_1", value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         }
     }
     
@@ -152,7 +152,7 @@ public class TBVariable
         set
         {
             m_needHTRewardTime_2 = value;
-            PlayerPrefs.SetString("needHTRewardTime_2", value.ToString("yyyyMMddHHmmss"));
+            PlayerPrefs.SetString("needHTRewardTime_2", value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         }
     }
     
@@ -162,7 +162,7 @@ public class TBVariable
         set
         {
             m_needHTRewardTime_3 = value;
-            PlayerPrefs.SetString("needHTRewardTime_3", value.ToString("yyyyMMddHHmmss"));
+            PlayerPrefs.SetString("needHTRewardTime_3", value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         }
     }
 
@@ -256,12 +256,12 @@ public class TBVariable
         {
             // The default is year 1000, formatted and then parsed back, so a missing key yields a
             // date earlier than any real play time.
-            string timeStr = PlayerPrefs.GetString("PlayTime", new DateTime(1000,1,1).ToString("yyyyMMddHHmmss"));
+            string timeStr = PlayerPrefs.GetString("PlayTime", new DateTime(1000,1,1).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
             return DateTime.ParseExact(timeStr, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
         }
         set
         {
-            PlayerPrefs.SetString("PlayTime", value.ToString("yyyyMMddHHmmss"));
+            PlayerPrefs.SetString("PlayTime", value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         }
     }
     
@@ -284,14 +284,14 @@ public class TBVariable
     /// value, the ad time defaults to two hours before Timef.time, so the first ad is not held back
     /// by a recent-ad check.
     /// </summary>
-    private static DateTime m_adShowTime = DateTime.ParseExact(PlayerPrefs.GetString("ShowADTime", Timef.time.AddHours(-2).ToString("yyyyMMddHHmmss")), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+    private static DateTime m_adShowTime = DateTime.ParseExact(PlayerPrefs.GetString("ShowADTime", Timef.time.AddHours(-2).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
     /// <summary>
     /// With no saved value, each reward time defaults to one day before Timef.time, so the reward
     /// counts as already due.
     /// </summary>
-    private static DateTime m_needHTRewardTime_1 = DateTime.ParseExact(PlayerPrefs.GetString("needHTRewardTime_1", Timef.time.AddDays(-1).ToString("yyyyMMddHHmmss")), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
-    private static DateTime m_needHTRewardTime_2 = DateTime.ParseExact(PlayerPrefs.GetString("needHTRewardTime_2", Timef.time.AddDays(-1).ToString("yyyyMMddHHmmss")), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
-    private static DateTime m_needHTRewardTime_3 = DateTime.ParseExact(PlayerPrefs.GetString("needHTRewardTime_3", Timef.time.AddDays(-1).ToString("yyyyMMddHHmmss")), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+    private static DateTime m_needHTRewardTime_1 = DateTime.ParseExact(PlayerPrefs.GetString("needHTRewardTime_1", Timef.time.AddDays(-1).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+    private static DateTime m_needHTRewardTime_2 = DateTime.ParseExact(PlayerPrefs.GetString("needHTRewardTime_2", Timef.time.AddDays(-1).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+    private static DateTime m_needHTRewardTime_3 = DateTime.ParseExact(PlayerPrefs.GetString("needHTRewardTime_3", Timef.time.AddDays(-1).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
     
     private static CSecureVar<int> se_adShowCount = new CSecureVar<int>(PlayerPrefs.GetInt("ShowADCount", 0));
     public static string AppStoreURL = "https://itunes.apple.com/app/idYOUR_APP_ID?mt=8";
@@ -313,8 +313,8 @@ public class TBVariable
         parameter.Add("playCount_Stage", playCount_Stage);
         parameter.Add("isClickFaceBookClick", isClickFaceBookClick);
         parameter.Add("IsRemoveAD", IsRemoveAD);
-        parameter.Add("playTime", playTime.ToString("yyyyMMddHHmmss"));
-        parameter.Add("adShowTime", adShowTime.ToString("yyyyMMddHHmmss"));
+        parameter.Add("playTime", playTime.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+        parameter.Add("adShowTime", adShowTime.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         // Reading adShowCount here may first reset it to 0 if the day has changed.
         parameter.Add("ShowADCount", adShowCount);
         parameter.Add("currentStageID", currentStageID);
@@ -324,9 +324,9 @@ public class TBVariable
         parameter.Add("IsGetJapan2", IsGetJapan);
         parameter.Add("IsLockOpen", IsLockOpen);
         parameter.Add("IsShowPetBuyPopup", IsShowPetBuyPopup);
-        parameter.Add("needHTRewardTime_1", needHTRewardTime_1.ToString("yyyyMMddHHmmss"));
-        parameter.Add("needHTRewardTime_2", needHTRewardTime_2.ToString("yyyyMMddHHmmss"));
-        parameter.Add("needHTRewardTime_3", needHTRewardTime_3.ToString("yyyyMMddHHmmss"));
+        parameter.Add("needHTRewardTime_1", needHTRewardTime_1.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+        parameter.Add("needHTRewardTime_2", needHTRewardTime_2.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+        parameter.Add("needHTRewardTime_3", needHTRewardTime_3.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         
         return new JSONObject(parameter);
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using I2.Loc;
 using UnityEngine;
@@ -194,7 +195,12 @@ public class TitleTests
         Game.Tap(Ad + "GetButton");
         Assert.Equal(gold + 50, TBVariable.hasGold);
 
+        // The device's Thai Buddhist calendar leaves the saved time as it was over a restart.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
         TBVariable.adShowTime = TBVariable.adShowTime.AddSeconds(-next.delay_time);
+        Game.Restart();
+        CultureInfo.CurrentCulture = culture;
         Game.Tap(Ad + "GetButton");
         Assert.Equal(gold + 50 + next.rewardItem.reward_value, TBVariable.hasGold);
 
