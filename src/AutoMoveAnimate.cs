@@ -54,6 +54,7 @@ public class AutoMoveAnimate : MonoBehaviour
         // The base position is fixed here, so SetOriginalPosition only takes effect if called
         // before Start. Stop snaps back to this base.
         this.m_defaultPosition = originalPosition;
+        this.m_position = this.m_defaultPosition;
         if (this.m_playMode == PlayMode.Auto)
         {
             // Auto starts playing on its own. Once and Loop wait for Play, and hide at start when
@@ -104,7 +105,7 @@ public class AutoMoveAnimate : MonoBehaviour
                 {
                     float xValue = this.curveX.Evaluate(valueScale * this.curveXLength);
                     // An axis with a null curve keeps m_position's previous value, which starts at
-                    // zero. Z is always zero.
+                    // the base position. Z stays at the base.
                     this.m_position.x = this.m_defaultPosition.x + (xValue * power);
                 }
                 if (this.curveY != null)

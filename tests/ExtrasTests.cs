@@ -149,6 +149,13 @@ public class ExtrasTests
         Assert.InRange(glow.color.a, 0f, 0.05f);
         Host.Run(0.5f);
         Assert.Equal(330f, logo.localPosition.y, 0);
+        // A part set off the plane and with only a y curve moves on y alone.
+        var part = new GameObject("Part").AddComponent<AutoMoveAnimate>();
+        part.SetOriginalPosition(new Vector3(10, 20, 5));
+        part.curveY = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
+        part.curveYLength = 1;
+        Host.Run(0.5f);
+        Assert.Equal(new Vector3(10, 26, 5), part.transform.localPosition);
 
         // The title cat idles for 10 s, then plays its action once.
         var cat = Host.Find(Title + "Cat/Model").GetComponent<Spine.Unity.SkeletonGraphic>();
