@@ -140,7 +140,7 @@ public class TBBreakBlock : MonoBehaviour
         
         isBreak = false;
 
-        ApplyAlpha(1f);
+        ApplyAlpha(blockObj.sprite != null ? 1f : 0f);
 
         if (TBGamePlay.instance.breakBlockPool.Contains(this))
         {
