@@ -55,9 +55,9 @@ public class MessagePopup : MonoBehaviour
         RectTransform rect = scrollviewLayout.GetComponent<RectTransform>();
         Vector2 size = rect.sizeDelta;
 
-        // The height covers every pooled row, hidden ones included. Ten rows of 100 with spacing
-        // 10 give 1100 whatever the message count.
-        rect.sizeDelta = new Vector2(size.x, itemSize * messages.Count);
+        // The height covers the shown rows only. Ten rows of 100 with spacing 10 and three messages
+        // give 330.
+        rect.sizeDelta = new Vector2(size.x, itemSize * Mathf.Min(messages.Count, RalvarenWebRequest.messageList.Count));
     }
 
     public void OnClickCloseButton()
