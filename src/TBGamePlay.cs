@@ -2032,7 +2032,11 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
             LastCheckedItemTarget = null;
             ResetSelectBlock();
             itemHintUI.HideHint();
-            CheckBombCounter();
+            // Only bombs may stop the countdown here; in survival it is the timer's warning.
+            if (GamePlayMode == TBGameMode.bomb)
+            {
+                CheckBombCounter();
+            }
             HideBombEffect();
             SetGameStatus(TBGameStatus.Idle);
 
