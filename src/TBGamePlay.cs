@@ -1669,6 +1669,11 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
                     break;
 
                 case TBGameOverType.NoSpace:
+                    // A survival round ended with time left: its timer stops with it.
+                    if (GamePlayMode == TBGameMode.normal)
+                    {
+                        StopTimer();
+                    }
                     blockTray.AngryDog();
                     SoundManager.instance.PlayUISound(SoundManager.SoundType.SFX, SoundManager.SFXName.voice_gameover.ToString());
                     
