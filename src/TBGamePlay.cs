@@ -1129,10 +1129,10 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
                 Combo++;
 
 
-            // lineScore = ceil(ceil(30*lines*(1.1 + clamp(0.02*(Combo-2), 0, 0.3))) * (1 +
+            // lineScore = ceil(ceil(BLOCK_SCORE*lines*(1.1 + clamp(0.02*(Combo-2), 0, 0.3))) * (1 +
             // buff/100)). For example, 2 lines at Combo 5 with no buff gives ceil(60*1.16) = 70.
             // The bonus tops out at Combo 17 with 1.4.
-            int lineScore = Mathf.CeilToInt(Mathf.CeilToInt(30 * removeLineCount * (1.1f + Mathf.Clamp(0.02f * (Combo - 2), 0f, 0.3f))) * (1f + (CatTable.equipCat.buff_score / 100f)));
+            int lineScore = Mathf.CeilToInt(Mathf.CeilToInt(TBVariable.BLOCK_SCORE * removeLineCount * (1.1f + Mathf.Clamp(0.02f * (Combo - 2), 0f, 0.3f))) * (1f + (CatTable.equipCat.buff_score / 100f)));
             // Score is lineScore times each cell entry, so a cell at a crossing pays twice.
             addingScore += lineScore * rowBlocksToDestroy.Count;
             addingScore += lineScore * colBlocksToDestroy.Count;
@@ -1601,9 +1601,7 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
         List<bool> NotPlaceableList = new List<bool>();
         if (blockTray.dropBlock != null)
         {
-            List<TBBlock> filteredBlocks = TBBlockManager.instance.BlockList;
-
-            foreach (var blockCheck in filteredBlocks)
+            foreach (var blockCheck in TBBlockManager.instance.BlockList)
             {
                 if (blockCheck.isFilled == false)
                 {
@@ -1723,11 +1721,11 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
 
     /// <summary>
     /// Returns true only if every cell of the shape, offset from the target, is on the grid and
-    /// empty. The name's meaning is the opposite of this result.
+    /// empty.
     /// </summary>
     private bool CheckForEmptyBlocks(TBBlockGroup placeBlockGroup, TBBlock BlockToCheck)
     {
-        bool IsAnyBlockFilled = false;
+        bool canPlace = false;
 
         if (BlockToCheck != null)
         {
@@ -1755,12 +1753,12 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
                         }
                     }
 
-                    IsAnyBlockFilled = !IsAnyFilled;
+                    canPlace = !IsAnyFilled;
                 }
             }
         }
 
-        return IsAnyBlockFilled;
+        return canPlace;
     }
 
     private void ResetHintBlock()
@@ -2060,35 +2058,35 @@ public class TBGamePlay : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
         switch (mSelectItem.itemType)
         {
             case TBItem.ItemType.Eraser_Col:
-                List<TBBlock> destoryList = new List<TBBlock>();
-                destoryList.AddRange(itemTargetBlocks);
+                List<TBBlock> columnBlocks = new List<TBBlock>();
+                columnBlocks.AddRange(itemTargetBlocks);
 
                 ResetSelectBlock();
 
-                yield return StartCoroutine(DestoryBlock(null, destoryList, LastCheckedItemTarget));
+                yield return StartCoroutine(DestoryBlock(null, columnBlocks, LastCheckedItemTarget));
 
                 SoundManager.instance.PlaySound(SoundManager.SoundType.SFX, SoundManager.SFXName.item_block_bomb.ToString()); //060_cat_survival_selectItem_7
                 break;
 
             case TBItem.ItemType.Eraser_Row:
-                List<TBBlock> destoryList2 = new List<TBBlock>();
-                destoryList2.AddRange(itemTargetBlocks);
+                List<TBBlock> rowBlocks = new List<TBBlock>();
+                rowBlocks.AddRange(itemTargetBlocks);
 
                 ResetSelectBlock();
 
-                yield return StartCoroutine(DestoryBlock(null, destoryList2, LastCheckedItemTarget));
+                yield return StartCoroutine(DestoryBlock(null, rowBlocks, LastCheckedItemTarget));
 
                 SoundManager.instance.PlaySound(SoundManager.SoundType.SFX, SoundManager.SFXName.item_block_bomb.ToString()); //060_cat_survival_selectItem_7
                 break;
 
             case TBItem.ItemType.Paint:
 
-                List<TBBlock> destoryList3 = new List<TBBlock>();
-                destoryList3.AddRange(itemTargetBlocks);
+                List<TBBlock> colorBlocks = new List<TBBlock>();
+                colorBlocks.AddRange(itemTargetBlocks);
 
                 ResetSelectBlock();
 
-                yield return StartCoroutine(DestoryBlock(null, destoryList3, LastCheckedItemTarget));
+                yield return StartCoroutine(DestoryBlock(null, colorBlocks, LastCheckedItemTarget));
 
                 SoundManager.instance.PlaySound(SoundManager.SoundType.SFX, SoundManager.SFXName.item_block_bomb.ToString()); //060_cat_survival_selectItem_7
                 break;
