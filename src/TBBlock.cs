@@ -149,11 +149,11 @@ public class TBBlock : MonoBehaviour
 
     public void ApplySprite()
     {
-        TBBlockColorName colors = blockData.colorName;
+        TBBlockColorName colorName = blockData.colorName;
 
-        if (TBBlockColors.instance.BlockColorDic.ContainsKey(colors))
+        if (TBBlockColors.instance.BlockColorDic.ContainsKey(colorName))
         {
-            block.sprite = TBBlockColors.instance.BlockColorDic[colors].sprite;
+            block.sprite = TBBlockColors.instance.BlockColorDic[colorName].sprite;
         }
         else
         {

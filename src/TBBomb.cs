@@ -100,13 +100,13 @@ public class TBBomb : MonoBehaviour
                 TBGameDataManager.instance.createBombElement(parentBlock.blockData.rowId, parentBlock.blockData.columnId, Counter);
             }
 
-            bool m_isWarning = Counter < 4;
+            bool warning = Counter < 4;
 
             // The looping animation is only restarted when the counter crosses the threshold, not
             // on every decrement.
-            if(isWarning != m_isWarning)
+            if(isWarning != warning)
             {
-                isWarning = m_isWarning;
+                isWarning = warning;
                 img_bomb.AnimationState.SetAnimation(0, isWarning ? "warning" : "basic", true);
             }
         }
@@ -171,13 +171,13 @@ public class TBBomb : MonoBehaviour
 
     public void ApplyAlpha(float alpha = 1f)
     {
-        Color m_color = img_bomb.color;
-        m_color.a = alpha;
-        img_bomb.color = m_color;
+        Color color = img_bomb.color;
+        color.a = alpha;
+        img_bomb.color = color;
 
-        m_color = txt_count.color;
-        m_color.a = alpha;
-        txt_count.color = m_color;
+        color = txt_count.color;
+        color.a = alpha;
+        txt_count.color = color;
     }
 
 }

@@ -262,11 +262,11 @@ public class TBBreakBlock : MonoBehaviour
         }
     }
 
-    void OnScaleUpdate(float Opacity)
+    void OnScaleUpdate(float scale)
     {
         if(scoreText != null)
         {
-            scoreText.transform.localScale = Vector2.one * Opacity;
+            scoreText.transform.localScale = Vector2.one * scale;
         }
     }
     void OnOpacityUpdate(float Opacity)

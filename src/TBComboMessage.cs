@@ -33,7 +33,6 @@ public class TBComboMessage : MonoBehaviour
         {
             // Each assignment stops the running step's coroutine, so only one animation step is
             // ever active.
-            AnimStep prevAnimStep = m_currentAnimStep;
             m_currentAnimStep = value;
             if (m_animCoroutine != null)
                 StopCoroutine(m_animCoroutine);
