@@ -206,10 +206,7 @@ public class AsyncWebRequest : MonoBehaviour {
 	
 	//Request Progress
 	private IEnumerator _getResponse(PostObject queue) {
-		// Ticks are 100 ns, so dividing by 10000 gives milliseconds; 1 s is 10,000,000 ticks,
-		// which gives 1000.
-		queue.loadTime = System.DateTime.Now.Ticks / 10000;
-		string url = queue.url;
+		queue.loadTime = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         isLoading = true;
 		HttpStatus status = HttpStatus.Ok;
 		WebRequest webRequest = _GetRequest(queue);
@@ -224,11 +221,9 @@ public class AsyncWebRequest : MonoBehaviour {
 		while (!awr.IsCompleted || (requestState.webResponse == null && requestState.errorMessage == null)) {
 			yield return null;
 		}
-		bool error = false;
 		// Status is taken from digits found anywhere in the exception message, checked in the
 		// order 404, 400, 403, 500. An unmatched message, such as a refused connection, is Unknown.
 		if(requestState != null && requestState.errorMessage != null){
-			error = true;
 			if (requestState.errorMessage.Contains(((int)HttpStatus.NotFound).ToString()))
 			{
 				status = HttpStatus.NotFound;

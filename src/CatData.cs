@@ -86,7 +86,7 @@ public class CatData : Nullable
     /// <summary>
     /// Id 0 counts as owned without consulting CatTable.
     /// </summary>
-    public bool isOwne { get { if (id == 0) return true; bool isowne = CatTable.isOwne(this); return isowne; } }
+    public bool isOwne { get { if (id == 0) return true; return CatTable.isOwne(this); } }
     #endregion
 
     #region 함수

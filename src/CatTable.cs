@@ -186,8 +186,8 @@ public class CatTable
             strBuilder.Append("{");
             strBuilder.Append(string.Format("\"catTable\" : {0}", JSONObject.TsvToJson(Encoding.UTF8.GetString(bytes))));
             strBuilder.Append("}");
-            JSONObject returnValue = new JSONObject(strBuilder.ToString());
-            List<JSONObject> list = returnValue.GetJSONList("catTable");
+            JSONObject root = new JSONObject(strBuilder.ToString());
+            List<JSONObject> list = root.GetJSONList("catTable");
             s_catDatas.Clear();
 
             for (int i = 0; i < list.Count; i++)

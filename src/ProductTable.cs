@@ -17,10 +17,7 @@ public class ProductData : Nullable
     public string desc { get { return I2.Loc.ScriptLocalization.Get(string.Format("product_desc_{0}", id)); } }
     public string frame { get; private set; }
     public string icon { get; private set; }
-    /// <summary>
-    /// The productType property is stored in the field named se_priceType.
-    /// </summary>
-    public int productType { get { return se_priceType.Get(); } set { se_priceType.Set(value); } }
+    public int productType { get { return se_productType.Get(); } set { se_productType.Set(value); } }
     public int priceValue { get { return se_priceValue.Get(); } set { se_priceValue.Set(value); } }
     public string inappId_google { get; private set; }
     public string inappId_apple { get; private set; }
@@ -32,7 +29,7 @@ public class ProductData : Nullable
     }
 
     private SGuard.CSecureVar<int> se_id = new SGuard.CSecureVar<int>();
-    private SGuard.CSecureVar<int> se_priceType = new SGuard.CSecureVar<int>();
+    private SGuard.CSecureVar<int> se_productType = new SGuard.CSecureVar<int>();
     private SGuard.CSecureVar<int> se_priceValue = new SGuard.CSecureVar<int>();
 
     #region 보상 여부 체크
@@ -188,8 +185,8 @@ public class ProductTable
             strBuilder.Append("{");
             strBuilder.Append(string.Format("\"product\" : {0}", JSONObject.TsvToJson(Encoding.UTF8.GetString(bytes))));
             strBuilder.Append("}");
-            JSONObject returnValue = new JSONObject(strBuilder.ToString());
-            List<JSONObject> list = returnValue.GetJSONList("product");
+            JSONObject root = new JSONObject(strBuilder.ToString());
+            List<JSONObject> list = root.GetJSONList("product");
             s_products.Clear();
 
             for (int i = 0; i < list.Count; i++)

@@ -216,10 +216,7 @@ public partial class RalvarenWebRequest : MonoBehaviour
 
     private IEnumerator _getResponse(PostObject queue)
     {
-        // A tick is 100 ns, so dividing by 10000 gives milliseconds. For example, 25,000,000 ticks
-        // becomes 2,500 ms.
-        queue.loadTime = System.DateTime.Now.Ticks / 10000;
-        string funcName = queue.funcName;
+        queue.loadTime = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         isLoading = true;
         HttpStatus status = HttpStatus.Ok;
         WebRequest webRequest = null;
@@ -233,7 +230,7 @@ public partial class RalvarenWebRequest : MonoBehaviour
             requestState.webRequest = webRequest;
             // The response arrives on a thread-pool thread in RespCallback. The coroutine below
             // only polls IsCompleted and never blocks the main thread.
-            asyncResult = (IAsyncResult)webRequest.BeginGetResponse(new AsyncCallback(RespCallback), requestState);
+            asyncResult = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), requestState);
 
             // After TIMEOUT * 1000 = 40,000 ms without completion, ScanTimeoutCallback aborts the
             // request. executeOnlyOnce is true, so it fires at most once.

@@ -83,8 +83,7 @@ public class StageData : Nullable
         // NONE. Calling SetData again appends three more goals instead of replacing them.
         for (int i = 1; i < 4; i++)
         {
-            GoalData tmpGoalData;
-            tmpGoalData = new GoalData();
+            GoalData tmpGoalData = new GoalData();
 
             string color = data.GetString(string.Format("goal_{0}_color", i));
 
@@ -211,8 +210,8 @@ public class StageTable
             strBuilder.Append("{");
             strBuilder.Append(string.Format("\"stage\" : {0}", JSONObject.TsvToJson(Encoding.UTF8.GetString(bytes))));
             strBuilder.Append("}");
-            JSONObject returnValue = new JSONObject(strBuilder.ToString());
-            List<JSONObject> list = returnValue.GetJSONList("stage");
+            JSONObject root = new JSONObject(strBuilder.ToString());
+            List<JSONObject> list = root.GetJSONList("stage");
             s_stageDatas.Clear();
 
             for (int i = 0; i < list.Count; i++)

@@ -100,8 +100,8 @@ public class TBItemTable
             strBuilder.Append("{");
             strBuilder.Append(string.Format("\"itemTable\" : {0}", JSONObject.TsvToJson(Encoding.UTF8.GetString(bytes))));
             strBuilder.Append("}");
-            JSONObject returnValue = new JSONObject(strBuilder.ToString());
-            List<JSONObject> list = returnValue.GetJSONList("itemTable");
+            JSONObject root = new JSONObject(strBuilder.ToString());
+            List<JSONObject> list = root.GetJSONList("itemTable");
             s_itemDatas.Clear();
 
             for (int i = 0; i < list.Count; i++)
