@@ -93,12 +93,12 @@ public class ADProductTable
         
         sb.Append("}");
         JSONObject data_jsonObject = new JSONObject(sb.ToString());
-        List<JSONObject> keys = data_jsonObject.GetJSONList("product_ad");
+        List<JSONObject> list = data_jsonObject.GetJSONList("product_ad");
 
         s_products.Clear();
-        for (int i = 0; i < keys.Count; ++i)
+        for (int i = 0; i < list.Count; ++i)
         {
-            ADProduct product = new ADProduct(keys[i]);
+            ADProduct product = new ADProduct(list[i]);
             s_products.Add(product);
             
         }

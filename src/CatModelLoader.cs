@@ -83,22 +83,22 @@ public class CatModelLoader : MonoBehaviour
 
         // Track 0's current animation and loop are captured before the skeleton is swapped, so the
         // new cat resumes the same clip; this needs track 0 to be playing.
-        TrackEntry a1 = target.AnimationState.GetCurrent(0);
-        string name = a1.Animation.Name;
-        bool loop = a1.Loop;
+        TrackEntry current = target.AnimationState.GetCurrent(0);
+        string animationName = current.Animation.Name;
+        bool loop = current.Loop;
         target.skeletonDataAsset = CatTable.selectCat.skeletonData;
         target.Clear();
-        target.startingAnimation = name;
+        target.startingAnimation = animationName;
         target.startingLoop = loop;
         target.Initialize(true);
         target.gameObject.SetActive(false);
         target.gameObject.SetActive(true);
 
-        target.AnimationState.SetAnimation(0, name, loop);
+        target.AnimationState.SetAnimation(0, animationName, loop);
         // The queued next animation is added back with no delay.
-        if (a1.Next != null)
+        if (current.Next != null)
         {
-            target.AnimationState.AddAnimation(0, a1.Next.Animation.name, a1.Next.loop, 0f);
+            target.AnimationState.AddAnimation(0, current.Next.Animation.name, current.Next.loop, 0f);
         }
     }
 
@@ -115,21 +115,21 @@ public class CatModelLoader : MonoBehaviour
         }
 
         // Same steps as the select handler, using the equipped cat's skeleton.
-        TrackEntry a1 = target.AnimationState.GetCurrent(0);
-        string name = a1.Animation.Name;
-        bool loop = a1.Loop;
+        TrackEntry current = target.AnimationState.GetCurrent(0);
+        string animationName = current.Animation.Name;
+        bool loop = current.Loop;
         target.skeletonDataAsset = CatTable.equipCat.skeletonData;
         target.Clear();
-        target.startingAnimation = name;
+        target.startingAnimation = animationName;
         target.startingLoop = loop;
         target.Initialize(true);
         target.gameObject.SetActive(false);
         target.gameObject.SetActive(true);
 
-        target.AnimationState.SetAnimation(0, name, loop);
-        if (a1.Next != null)
+        target.AnimationState.SetAnimation(0, animationName, loop);
+        if (current.Next != null)
         {
-            target.AnimationState.AddAnimation(0, a1.Next.Animation.name, a1.Next.loop, 0f);
+            target.AnimationState.AddAnimation(0, current.Next.Animation.name, current.Next.loop, 0f);
         }
     }
 }

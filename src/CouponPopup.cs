@@ -24,11 +24,11 @@ public class CouponPopup : MonoBehaviour {
 
                     if (title != null)
                     {
-                        TBTitle comp = title.GetComponent<TBTitle>();
+                        TBTitle titleScript = title.GetComponent<TBTitle>();
 
-                        if (comp != null)
+                        if (titleScript != null)
                         {
-                            comp.ApplyUI();
+                            titleScript.ApplyUI();
                         }
                     }
 
@@ -86,16 +86,16 @@ public class CouponPopup : MonoBehaviour {
                     }
 
                     // An OkPopup window is spawned but read through TBYesNoPopup.
-                    TBYesNoPopup comp2 = TBGameController.instance.SpawnUIScreen(TBWindowType.OkPopup).GetComponent<TBYesNoPopup>();
-                    comp2.SetData(strResult, string.Empty, string.Empty);
+                    TBYesNoPopup popup = TBGameController.instance.SpawnUIScreen(TBWindowType.OkPopup).GetComponent<TBYesNoPopup>();
+                    popup.SetData(strResult, string.Empty, string.Empty);
                 });
             }
             else
             {
-                TBYesNoPopup comp = TBGameController.instance.SpawnUIScreen(TBWindowType.YesNoPopup).GetComponent<TBYesNoPopup>();
+                TBYesNoPopup popup = TBGameController.instance.SpawnUIScreen(TBWindowType.YesNoPopup).GetComponent<TBYesNoPopup>();
 
-                comp.SetData(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), string.Empty, string.Empty);
-                comp.SetCallback(() => { SA.Common.Pattern.Singleton<UM_GameServiceManager>.Instance.Connect(); });
+                popup.SetData(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), string.Empty, string.Empty);
+                popup.SetCallback(() => { SA.Common.Pattern.Singleton<UM_GameServiceManager>.Instance.Connect(); });
             }
         }
     }

@@ -124,7 +124,7 @@ public class Loading : MonoBehaviour
 			scale = scale <= 1.0f ? scale : 1.0f;
 			if(loadingPanel != null)
 			{
-				loadingPanel.localScale = Vector3.one * Easing.EaseInOut((double)(1.0f - scale), EasingType.Cubic);
+				loadingPanel.localScale = Vector3.one * Easing.EaseInOut(1.0f - scale, EasingType.Cubic);
 			}
 
 			if(scale >= 0.6)

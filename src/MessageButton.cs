@@ -53,10 +53,10 @@ public class MessageButton : MonoBehaviour
             else
             {
                 // Without a connection, the player is offered a login in place of the inbox.
-                TBYesNoPopup comp = TBGameController.instance.SpawnUIScreen(TBWindowType.YesNoPopup).GetComponent<TBYesNoPopup>();
+                TBYesNoPopup popup = TBGameController.instance.SpawnUIScreen(TBWindowType.YesNoPopup).GetComponent<TBYesNoPopup>();
 
-                comp.SetData(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), string.Empty, string.Empty);
-                comp.SetCallback(() => { Singleton<UM_GameServiceManager>.Instance.Connect(); });
+                popup.SetData(I2.Loc.ScriptLocalization.Get("LoginWarningPopup"), string.Empty, string.Empty);
+                popup.SetCallback(() => { Singleton<UM_GameServiceManager>.Instance.Connect(); });
             }
         }
     }

@@ -26,11 +26,11 @@ public class MessagePopup : MonoBehaviour
 
         if (title != null)
         {
-            TBTitle comp = title.GetComponent<TBTitle>();
+            TBTitle titleScript = title.GetComponent<TBTitle>();
 
-            if (comp != null)
+            if (titleScript != null)
             {
-                comp.ApplyUI();
+                titleScript.ApplyUI();
             }
         }
     }

@@ -47,29 +47,29 @@ public class StagePanel : MonoBehaviour
 
         stageLevel.text = StageTable.currentStageID.ToString();
 
-        for(int count = 0; count < blockImages.Length; count++)
+        for(int i = 0; i < blockImages.Length; i++)
         {
             // Slots past the goal count, or with a zero count or NONE colour, are hidden.
-            if(count < StageTable.currentStage.goalDatas.Count)
+            if(i < StageTable.currentStage.goalDatas.Count)
             {
-                if (StageTable.currentStage.goalDatas[count].count > 0 && StageTable.currentStage.goalDatas[count].color != TBBlockColorName.NONE)
+                if (StageTable.currentStage.goalDatas[i].count > 0 && StageTable.currentStage.goalDatas[i].color != TBBlockColorName.NONE)
                 {
-                    blockImages[count].gameObject.SetActive(true);
+                    blockImages[i].gameObject.SetActive(true);
                     // Goal colours must be in BlockColorDic, since the dictionary indexer throws
                     // on a missing key.
-                    blockImages[count].sprite = TBBlockColors.instance.BlockColorDic[StageTable.currentStage.goalDatas[count].color].sprite;
+                    blockImages[i].sprite = TBBlockColors.instance.BlockColorDic[StageTable.currentStage.goalDatas[i].color].sprite;
                     // Clamped at 0 so collecting more than needed never shows a negative count.
-                    countTexts[count].SetText(Mathf.Max(TBGamePlay.instance.remainBlockCount[count], 0), false);
+                    countTexts[i].SetText(Mathf.Max(TBGamePlay.instance.remainBlockCount[i], 0), false);
 
                 }
                 else
                 {
-                    blockImages[count].gameObject.SetActive(false);
+                    blockImages[i].gameObject.SetActive(false);
                 }
             }
             else
             {
-                blockImages[count].gameObject.SetActive(false);
+                blockImages[i].gameObject.SetActive(false);
             }
 
         }
@@ -96,9 +96,9 @@ public class StagePanel : MonoBehaviour
 
         // Updates every slot, hidden ones included, so remainBlockCount needs at least
         // blockImages.Length entries.
-        for (int count = 0; count < blockImages.Length; count++)
+        for (int i = 0; i < blockImages.Length; i++)
         {
-            countTexts[count].SetValue(Mathf.Max(TBGamePlay.instance.remainBlockCount[count], 0), 0.7f);
+            countTexts[i].SetValue(Mathf.Max(TBGamePlay.instance.remainBlockCount[i], 0), 0.7f);
         }
 
         remainCount.text = string.Format("{0}", TBGamePlay.instance.remainMoveCount);

@@ -87,7 +87,7 @@ public class StorePopup : MonoBehaviour
         int usedIndex = 0;
         // Row pitch of the grid, used to size the content so it scrolls exactly over the shown
         // rows.
-        float gap = scrollviewLayout.cellSize.y + scrollviewLayout.spacing.y;
+        float itemSize = scrollviewLayout.cellSize.y + scrollviewLayout.spacing.y;
 
         for (int j = 0; j < products.Count; ++j)
         {
@@ -103,7 +103,7 @@ public class StorePopup : MonoBehaviour
 
         Vector2 size = scrollviewLayout.GetComponent<RectTransform>().sizeDelta;
         // Height is rows times pitch, e.g. 3 rows with 200 cell and 20 spacing gives 660.
-        scrollviewLayout.GetComponent<RectTransform>().sizeDelta = new Vector2(size.x, gap * usedIndex);
+        scrollviewLayout.GetComponent<RectTransform>().sizeDelta = new Vector2(size.x, itemSize * usedIndex);
 
         // Rows past the last used one are hidden, so switching to a shorter tab leaves no stale
         // entries.
