@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 6: EventSystem input - UI raycast and pointer events to the nearest handler).
+// Stand-in for the Unity engine (EventSystem input - UI raycast and pointer events to the nearest handler).
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;

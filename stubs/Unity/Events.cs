@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 5: UnityEvent with persistent calls from prefabs and runtime listeners).
+// Stand-in for the Unity engine (UnityEvent with persistent calls from prefabs and runtime listeners).
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 8: the player loop - lifecycle, coroutines, invokes, destruction - and its driver for the host and tests).
+// Stand-in for the Unity engine (the player loop - lifecycle, coroutines, invokes, destruction - and its driver for the host and tests).
 using System;
 using System.Collections;
 using System.Collections.Generic;

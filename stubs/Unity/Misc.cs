@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 7: Time, Debug, Application, Screen, SystemInfo, PlayerPrefs, assets, audio, camera, 2D physics, attributes).
+// Stand-in for the Unity engine (Time, Debug, Application, Screen, SystemInfo, PlayerPrefs, assets, audio, camera, 2D physics, attributes).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 2: Object, GameObject, Component, Behaviour, MonoBehaviour, coroutines, Instantiate).
+// Stand-in for the Unity engine (Object, GameObject, Component, Behaviour, MonoBehaviour, coroutines, Instantiate).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 9: Resources.Load from <output>/Resources and the JSON prefab loader).
+// Stand-in for the Unity engine (Resources.Load from <output>/Resources and the JSON prefab loader).
 //
 // Resources.Load(path) looks for a file under <AppContext.BaseDirectory>/Resources (src/Resources in the repo) whose path
 // without extension is `path` (case-insensitive): .prefab -> GameObject template, .txt/.bytes -> TextAsset,

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 3: Transform and RectTransform; world = parent world + parent lossy scale * local, no rotation).
+// Stand-in for the Unity engine (Transform and RectTransform; world = parent world + parent lossy scale * local, no rotation).
 using System.Collections.Generic;
 
 namespace UnityEngine

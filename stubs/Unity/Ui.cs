@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 4: UI - Graphic, Image, Text, Selectable, Button, Toggle, InputField, CanvasGroup, layout).
+// Stand-in for the Unity engine (UI - Graphic, Image, Text, Selectable, Button, Toggle, InputField, CanvasGroup, layout).
 using System;
 using System.Globalization;
 using UnityEngine.Events;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 1: value types - Vector2/3, Color, Rect, LayerMask, Mathf, Random, AnimationCurve).
+// Stand-in for the Unity engine (value types - Vector2/3, Color, Rect, LayerMask, Mathf, Random, AnimationCurve).
 using System;
 using System.Globalization;
 
